@@ -5,16 +5,6 @@ using System.Runtime.InteropServices;
 
 namespace GameSim;
 
-public enum Faccao : byte { Esqueletos, Afogados, Bruma, Pedra, Feras }
-
-public enum TipoChefe : byte
-{
-    GuardiaoDeOssos,
-    SenhorDaMare,
-    ArautoDaBruma,
-    ColossoDePedra,
-}
-
 public static class Faccoes
 {
     public static string Nome(Faccao f) => f switch

@@ -9,11 +9,6 @@ using System;
 
 namespace GameSim;
 
-public enum AbaOficina
-{
-    Tudo, Recursos, Leve, Media, Pesada, Armas, Flechas, Ferramentas, Construcao, Outros,
-}
-
 public enum AlvoMissao : byte
 {
     TerRecurso, TerFerramenta, Abater, Nivel, TerNavio, CacadaCumprida, ProximaIlha,
