@@ -326,14 +326,14 @@ public static class Combate
     /// Tests voxel cells of every island in nine columns, from the foot cell up through the body
     /// height. Any solid cell means the body does not fit.
     /// </summary>
-    internal static bool CabeDePe(SimWorld w, Vector3 pos, int degrau = 0, float altura = SimConfig.PlayerHeight)
+    internal static bool CabeDePe(SimWorld w, Vector3 pos, int degrau = 0, float? altura = null)
     {
         if (!float.IsFinite(pos.Y) || MathF.Abs(pos.Y) > 100000f) return false;
         // The 0.02 bias matters for a foot placed exactly on a cell top, which ChaoPerto returns
         // as (j + 1) × CellSize. It keeps that foot in the empty cell above even when float
         // rounding lands it just under.
         int pe = (int)MathF.Floor(pos.Y / VoxelGrid.CellSize + 0.02f);
-        int celulas = (int)MathF.Ceiling(altura / VoxelGrid.CellSize);
+        int celulas = (int)MathF.Ceiling((altura ?? SimConfig.PlayerHeight) / VoxelGrid.CellSize);
         // The nine columns are the centre, four at RaioCorpo along the axes, and four diagonals at
         // about 0.26 on each axis.
         Span<(float, float)> pontos = stackalloc (float, float)[]
@@ -396,8 +396,8 @@ public static class Combate
         return true;
     }
 
-    public static bool CabeUmCorpo(SimWorld w, Vector3 pos, float altura = SimConfig.PlayerHeight, int degrau = 0)
-        => CabeDePe(w, pos, degrau, altura) && LivreDeSolidos(w, pos, RaioCorpo, altura);
+    public static bool CabeUmCorpo(SimWorld w, Vector3 pos, float? altura = null, int degrau = 0)
+        => CabeDePe(w, pos, degrau, altura) && LivreDeSolidos(w, pos, RaioCorpo, altura ?? SimConfig.PlayerHeight);
 
     /// <summary>
     /// Fills w.SolidosIA with nearby vegetation solids and fails if any overlaps the body circle

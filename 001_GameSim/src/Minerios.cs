@@ -11,7 +11,7 @@ public sealed class PlacaDaTorre
     /// <summary>
     /// AtivaAte -1 means the bridge has not been activated.
     /// </summary>
-    public const int DuracaoTicks = 15 * SimConfig.TickRate;
+    public const int DuracaoTicks = 15 * OceanClock.TickRate;
 }
 
 /// <summary>
