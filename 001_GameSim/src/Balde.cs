@@ -128,8 +128,8 @@ public static class Balde
             if (w.Tick - b.Nasceu > 240) { bs.RemoveAt(i); continue; }
 
             // Velocity is updated before position.
-            b.Vel.Y -= SimConfig.Gravity * SimConfig.TickDt;
-            b.Pos += b.Vel * SimConfig.TickDt;
+            b.Vel.Y -= SimConfig.Gravity * SimConfig.Dt;
+            b.Pos += b.Vel * SimConfig.Dt;
 
             var sh = w.Ship;
             bool parou = false;

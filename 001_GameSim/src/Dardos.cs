@@ -158,7 +158,7 @@ public static class Dardos
                     {
                         Pos = new Vector3(d.Ant.X, d.Ant.Y, d.Ant.Z),    // no ponto de antes da batida
                         Raio = d.PocaRaio,
-                        MorreNoTick = w.Tick + (int)(d.PocaDur * SimConfig.TickRate),
+                        MorreNoTick = w.Tick + (int)(d.PocaDur * OceanClock.TickRate),
                         DonoId = d.DonoId,
                     });
                 Estoura(w, d);

@@ -21,22 +21,22 @@ public static class Manobras
         // its full timer and loses nothing until the next tick.
         foreach (var (id, p) in w.Players)
         {
-            if (p.FuriaTempo > 0f) p.FuriaTempo -= SimConfig.TickDt;
+            if (p.FuriaTempo > 0f) p.FuriaTempo -= SimConfig.Dt;
 
             if (p.CuraTempo > 0f)
             {
-                p.CuraTempo -= SimConfig.TickDt;
-                // The heal is added every tick and capped at VidaMax. CuraPorSeg 10 with a TickDt
+                p.CuraTempo -= SimConfig.Dt;
+                // The heal is added every tick and capped at VidaMax. CuraPorSeg 10 with a Dt
                 // of 1/60 adds about 0.167 a tick.
                 p.Vida = MathF.Min(Ficha.VidaMax(p.Atrib),
-                    p.Vida + p.CuraPorSeg * SimConfig.TickDt);
+                    p.Vida + p.CuraPorSeg * SimConfig.Dt);
             }
 
-            if (p.ManobraTempo > 0f) p.ManobraTempo -= SimConfig.TickDt;
+            if (p.ManobraTempo > 0f) p.ManobraTempo -= SimConfig.Dt;
 
             if (p.InvestidaTempo > 0f)
             {
-                p.InvestidaTempo -= SimConfig.TickDt;
+                p.InvestidaTempo -= SimConfig.Dt;
                 // A running dash sweeps every tick with the damage stamped when it was thrown, so
                 // a body that stays in the 0.2 cone is hit on each of those ticks.
                 Varre(w, p, p.InvestidaDano, 1.6f, 0.2f, volta: false);
@@ -60,7 +60,7 @@ public static class Manobras
         // Only positive recharges are counted down, so one may end a fraction of a tick below
         // zero.
         for (int i = 0; i < p.CdAtiva.Length; i++)
-            if (p.CdAtiva[i] > 0f) p.CdAtiva[i] -= SimConfig.TickDt;
+            if (p.CdAtiva[i] > 0f) p.CdAtiva[i] -= SimConfig.Dt;
     }
 
     /// <summary>

@@ -20,7 +20,7 @@ public static class Melhorias
     /// Every factor reads through this clamp, so a stored byte above 3 reads as level 3. At hull
     /// level 3, for example, each hit wears the hull by 0.5x and the hold is 1.75x larger.
     /// </summary>
-    static int N(ShipState sh, Upgrade u) => Math.Clamp(sh.Upgrades[(int)u], 0, NivelMax);
+    static int N(ShipState sh, Upgrade u) => Math.Clamp((int)sh.Upgrades[(int)u], 0, NivelMax);
 
     /// Multiplica a resposta do timao. Nivel 3 = +50%.
     public static float FatorTimao(ShipState sh) => 1.0f + (N(sh, Upgrade.Timao) switch

@@ -51,7 +51,7 @@ public static class Missoes
     {
         foreach (var il in w.Islands)
         {
-            if (il.Papel == Papel.Doca) continue;
+            if (il.Papel == PapelDaIlha.Berco) continue;
             float dx = il.Center.X - p.Position.X, dz = il.Center.Z - p.Position.Z;
             float r = il.Radius + 20f;
             if (dx * dx + dz * dz < r * r) return true;

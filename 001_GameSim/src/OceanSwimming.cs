@@ -213,7 +213,7 @@ public static class OceanSwimming
         player.HurtTime = MathF.Max(player.HurtTime, 0.4f);
         // The killed flag is read after the subtraction.
         world.Danos.Add(new EventoDano(player.Position + System.Numerics.Vector3.UnitY * 1.25f,
-            damage, false, poison: true, killed: player.Vida <= 0f));
+            damage, false, true, player.Vida <= 0f));
         world.Toca(IdSom.Engasgo, player.Position);
         if (player.Vida <= 0f) Combate.Mata(world, player);
     }

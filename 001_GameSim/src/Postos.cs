@@ -29,7 +29,7 @@ public static class Postos
         float banda = CanalMaximo + 235f + 100f;
 
         var ilhas = new List<FichaDeIlha>();
-        Arquipelago.NaArea(semente, minX - banda, minZ - banda, maxX + banda, maxZ + banda, ilhas, incluirBerco: false);
+        Arquipelago.NaArea(semente, minX - banda, minZ - banda, maxX + banda, maxZ + banda, ilhas);
 
         for (int a = 0; a < ilhas.Count; a++)
         for (int b = a + 1; b < ilhas.Count; b++)

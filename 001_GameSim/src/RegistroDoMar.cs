@@ -110,10 +110,10 @@ public sealed class RegistroDoMar
 
         // Each entry is [x, z, tick]. The tick is held as a float here, and Aplica casts it back
         // to int.
-        r.Mortos     = w.Livro.Mortos.Select(m => new[] { m.x, m.z, (float)m.nasceu }).ToArray();
-        // Harvests are flattened out of their per-key groups into rows of [key, x, y, z, count].
+        r.Mortos     = w.Livro.Mortos.Select(m => new[] { m.X, m.Z, (float)m.Volta }).ToArray();
+        // Harvests are flattened out of their per-key groups into rows of [key, x, y, z, volta].
         // Aplica regroups them through PoeColhido.
-        r.Colhido    = w.Livro.Colhido.SelectMany(par => par.Value.Select(c => new[] { (double)par.Key, c.p.X, c.p.Y, c.p.Z, (double)c.qtd })).ToArray();
+        r.Colhido    = w.Livro.Colhido.SelectMany(par => par.Value.Select(c => new[] { (double)par.Key, c.Pos.X, c.Pos.Y, c.Pos.Z, (double)c.Volta })).ToArray();
         r.Acampamentos = w.Livro.Acampamentos.ToArray();
         // Only pirates still due are kept, and they are stored as ticks remaining. For example,
         // due at 1500 with the tick at 1200 saves 300, which Aplica adds back onto the restored

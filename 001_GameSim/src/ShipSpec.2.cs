@@ -180,7 +180,7 @@ public sealed class ShipSpec
         // Row count comes from hull length and always lies between 2 and 6. Chalupa: 9/2.2 gives
         // 4. Brigue: 13/2.2 gives 5.
         int n = Math.Clamp((int)(s.HalfLen / 2.2f), 2, 6);
-        const float metroPorCel = ShipHull.Cell;
+        const float metroPorCel = ShipHull.B;
         var lista = new List<RomboSpec>();
         for (int i = 0; i < n; i++)
         {
@@ -282,9 +282,9 @@ public sealed class ShipSpec
             float sx = 0f, sy = 0f, sz = 0f;
             foreach (var (ci, cj, ck) in cels)
             {
-                sx += (ci + 0.5f) * ShipHull.Cell;
-                sy += (cj + 0.5f) * ShipHull.Cell;
-                sz += (ck + 0.5f) * ShipHull.Cell;
+                sx += (ci + 0.5f) * ShipHull.B;
+                sy += (cj + 0.5f) * ShipHull.B;
+                sz += (ck + 0.5f) * ShipHull.B;
             }
             r.X = sx / cels.Count;
             r.Y = sy / cels.Count;
@@ -313,7 +313,7 @@ public sealed class ShipSpec
         for (int k = h.Z0; k < h.Z0 + h.NZ; k++)
         {
             // This is the column centre in metres. Columns past the hull's length are skipped.
-            float z = (k + 0.5f) * ShipHull.Cell;
+            float z = (k + 0.5f) * ShipHull.B;
             if (Abs(z) > s.HalfLen) continue;
             // O fundo do poço.
             int fundo = ShipHull.Cel(ShipHull.Fundo(s, z) + 0.5f);
@@ -322,7 +322,7 @@ public sealed class ShipSpec
             if (!h.Solido(i, fundo, k) && h.Solido(i, fundo - 1, k)) n++;
         }
         // Counted cells times the cell area gives m².
-        return n * ShipHull.Cell * ShipHull.Cell;
+        return n * ShipHull.B * ShipHull.B;
     }
 
     /// Mesma lista que a Cena desenha: nenhuma das duas guarda número que pode

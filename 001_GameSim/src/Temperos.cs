@@ -103,7 +103,7 @@ public static class Temperos
 
                 // O chao DAQUI, nao a altura do porto — nao enterra nem larga metros de ar.
                 float alto = Combate.ChaoPerto(w, new Vector3(x, porto.Centro.Y + 6f, z),
-                                               out bool seguro, descerNoMax: 10f);
+                                               out bool seguro, fundo: 10f);
                 if (alto <= float.MinValue) continue;             // sem chao
                 if (!seguro && alto <= 0.35f) continue;           // buraco de agua
                 var spot = new Vector3(x, alto, z);
@@ -130,7 +130,7 @@ public static class Temperos
             float x = porto.Centro.X + MathF.Sin(ang) * dist;
             float z = porto.Centro.Z + MathF.Cos(ang) * dist;
             float y = Combate.ChaoPerto(w, new Vector3(x, porto.Centro.Y + 6f, z), out _,
-                                        descerNoMax: 10f);
+                                        fundo: 10f);
             if (y <= float.MinValue) continue;
             // The tier comes from the island's centre, not the drop point, so every treasure of
             // one town shares it.

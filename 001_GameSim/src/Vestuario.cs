@@ -279,7 +279,7 @@ public static class Vestuario
                                         GrausDeMaterial.Grau(p.ChapeuAtual));
         var b = Armaduras.BonusDeEscala(Armaduras.ClasseDaVeste((TipoVeste)(p.VesteAtual % 100)),
                                         GrausDeMaterial.Grau(p.VesteAtual));
-        return (a.forca + b.forca, a.destreza + b.destreza, a.intelecto + b.intelecto);
+        return (a.Item1 + b.Item1, a.Item2 + b.Item2, a.Item3 + b.Item3);
     }
 
     /// <summary>

@@ -240,7 +240,7 @@ public static class Servidor
             {
                 PedidoDoMarujo pedido = NetProtocol.ReadPedido(rest);
                 string? motivo = null;
-                bool deuCerto = Pedidos.Aplica(world, pedindo, ref pedido, ref motivo);
+                bool deuCerto = Pedidos.Aplica(world, pedindo, ref pedido, out motivo);
                 SendPacket(peer, 15, NetProtocol.WriteResposta(deuCerto, motivo), DeliveryMethod.ReliableOrdered);
                 if (pedido.Tipo == TipoPedido.PorBau
                     && BausDoMundo.Acha(world, pedido.B).Item1 is Inventario baú)
