@@ -151,16 +151,16 @@ public static class Arquipelago
         int nivel = Mundo.NivelEm(x, z);
         // O papel pelo porte (O_MAPA.md 3.2): a fortaleza só na coroa alta das grandes.
         float p = F01(semente, i, j, 5);
-        // Islets are 40% secret, else tower. Small islands are 30% secret, else wild. Medium
-        // islands are 30% city, else wild. Large islands and continents are 40% fortress when the
-        // level is at least 12, else city.
+        // Islets are 40% lair, else islet. Small islands are 30% lair, else wild. Medium islands
+        // are 30% town, else wild. Large islands and continents are 40% fortress when the level is
+        // at least 12, else town.
         var papel = raio == RaioIlhota
-            ? (p < 0.4f ? PapelDaIlha.Segredo : PapelDaIlha.Torre)
+            ? (p < 0.4f ? PapelDaIlha.Covil : PapelDaIlha.Ilhota)
             : raio == RaioPequena
-                ? (p < 0.3f ? PapelDaIlha.Segredo : PapelDaIlha.Selvagem)
+                ? (p < 0.3f ? PapelDaIlha.Covil : PapelDaIlha.Selvagem)
                 : raio == RaioMedia
-                    ? (p < 0.3f ? PapelDaIlha.Cidade : PapelDaIlha.Selvagem)
-                    : (p < 0.4f && nivel >= NivelMinDeFortaleza ? PapelDaIlha.Fortaleza : PapelDaIlha.Cidade);
+                    ? (p < 0.3f ? PapelDaIlha.Povoada : PapelDaIlha.Selvagem)
+                    : (p < 0.4f && nivel >= NivelMinDeFortaleza ? PapelDaIlha.Fortaleza : PapelDaIlha.Povoada);
         return new FichaDeIlha(unchecked((int)Hash(semente, i, j, 9)), new Vector3(x, 0, z), raio, papel);
     }
 

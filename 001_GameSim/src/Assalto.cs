@@ -156,7 +156,7 @@ public static class Assalto
             // Only skeletons whose home is within 12 units of the centre join.
             if (ex * ex + ez * ez > 12f * 12f) continue;
             em.DaOnda.Add(e);
-            if (e.Estado == EstadoEsq.Descansa) e.Estado = EstadoEsq.Persegue;   // já vem atrás do jogador
+            if (e.Estado == EstadoEsq.Patrulha) e.Estado = EstadoEsq.Persegue;   // já vem atrás do jogador
         }
         // Skeletons found nearby count as wave 1, so only two more are released.
         if (em.DaOnda.Count > 0) em.Onda = 1;

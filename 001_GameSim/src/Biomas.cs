@@ -125,12 +125,12 @@ public static class Biomas
         return b switch
         {
             Bioma.Gelo => x < 0.9f ? TipoArvore.Pinheiro : TipoArvore.Copada,
-            Bioma.Deserto => x < 0.88f ? TipoArvore.Cacto : TipoArvore.Pinheiro,
+            Bioma.Deserto => x < 0.88f ? TipoArvore.Betula : TipoArvore.Pinheiro,
             Bioma.Montanha => x < 0.88f ? TipoArvore.Pinheiro : TipoArvore.Copada,
-            Bioma.Mata => x < 0.75f ? TipoArvore.Cacto : x < 0.92f ? TipoArvore.Copada : TipoArvore.Pinheiro,
-            Bioma.Bosque => x < 0.7f ? TipoArvore.Copada : x < 0.93f ? TipoArvore.Cacto : TipoArvore.Pinheiro,
-            Bioma.Serra => x < 0.8f ? TipoArvore.Pinheiro : x < 0.93f ? TipoArvore.Copada : TipoArvore.Cacto,
-            _ => x < 0.55f ? TipoArvore.Cacto : x < 0.85f ? TipoArvore.Copada : TipoArvore.Pinheiro,
+            Bioma.Mata => x < 0.75f ? TipoArvore.Betula : x < 0.92f ? TipoArvore.Copada : TipoArvore.Pinheiro,
+            Bioma.Bosque => x < 0.7f ? TipoArvore.Copada : x < 0.93f ? TipoArvore.Betula : TipoArvore.Pinheiro,
+            Bioma.Serra => x < 0.8f ? TipoArvore.Pinheiro : x < 0.93f ? TipoArvore.Copada : TipoArvore.Betula,
+            _ => x < 0.55f ? TipoArvore.Betula : x < 0.85f ? TipoArvore.Copada : TipoArvore.Pinheiro,
         };
     }
 
@@ -139,12 +139,12 @@ public static class Biomas
         float x = r.Float();
         return b switch
         {
-            Bioma.Gelo => x < 0.62f ? TipoPlanta.Folhagem : x < 0.9f ? TipoPlanta.Mato : TipoPlanta.Grama,
-            Bioma.Deserto => x < 0.46f ? TipoPlanta.EspinhosBaixo : x < 0.78f ? TipoPlanta.Mato : TipoPlanta.Folhagem,
-            Bioma.Montanha => x < 0.70f ? TipoPlanta.Folhagem : x < 0.88f ? TipoPlanta.Grama : TipoPlanta.Mato,
-            Bioma.Campo => x < 0.45f ? TipoPlanta.Grama : x < 0.85f ? TipoPlanta.Flor : TipoPlanta.Mato,
-            Bioma.Serra => x < 0.55f ? TipoPlanta.Grama : x < 0.80f ? TipoPlanta.Mato : TipoPlanta.Folhagem,
-            _ => x < 0.42f ? TipoPlanta.Mato : x < 0.76f ? TipoPlanta.Grama : x < 0.92f ? TipoPlanta.Flor : TipoPlanta.Folhagem,
+            Bioma.Gelo => x < 0.62f ? TipoPlanta.Samambaia : x < 0.9f ? TipoPlanta.Arbusto : TipoPlanta.Moita,
+            Bioma.Deserto => x < 0.46f ? TipoPlanta.Moita : x < 0.78f ? TipoPlanta.Arbusto : TipoPlanta.Samambaia,
+            Bioma.Montanha => x < 0.70f ? TipoPlanta.Samambaia : x < 0.88f ? TipoPlanta.Moita : TipoPlanta.Arbusto,
+            Bioma.Campo => x < 0.45f ? TipoPlanta.Moita : x < 0.85f ? TipoPlanta.Flor : TipoPlanta.Arbusto,
+            Bioma.Serra => x < 0.55f ? TipoPlanta.Moita : x < 0.80f ? TipoPlanta.Arbusto : TipoPlanta.Samambaia,
+            _ => x < 0.42f ? TipoPlanta.Arbusto : x < 0.76f ? TipoPlanta.Moita : x < 0.92f ? TipoPlanta.Flor : TipoPlanta.Samambaia,
         };
     }
 }

@@ -64,7 +64,7 @@ public static class Bussola
             {
                 if (jaVistas.Contains(f.Semente)) continue;
                 // These two roles are never pointed at.
-                if (f.Papel is PapelDaIlha.FossoDaMurada or PapelDaIlha.Torreao) continue;
+                if (f.Papel is PapelDaIlha.Recife or PapelDaIlha.Ilhota) continue;
                 float dx = f.Centro.X - p.Position.X, dz = f.Centro.Z - p.Position.Z;
                 float d2 = dx * dx + dz * dz;
                 float raio = f.RaioM + 60f; // você já está onde ela mora
@@ -78,7 +78,7 @@ public static class Bussola
                 alvo = f.Centro;
                 dist = MathF.Sqrt(melhor);
                 // estas ilhas deixam a bússola pronta
-                pronta = f.Papel is PapelDaIlha.EstacaoDeSaque or PapelDaIlha.Santuário or PapelDaIlha.Fortaleza;
+                pronta = f.Papel is PapelDaIlha.Covil or PapelDaIlha.Secreta or PapelDaIlha.Fortaleza;
                 return true;
             }
         }

@@ -493,6 +493,61 @@ public static partial class Chefes
         _ => Golpe.MareDeOssos,
     };
 
+    /// <summary>
+    /// Extra draw weight of the signature move per phase: ×1, ×2, then ×3 against each other move.
+    /// </summary>
+    const float AssinaturaPorFase = 1f;
+
+    /// <summary>
+    /// The move a boss on foot starts at this distance, drawn from r among the moves that can land
+    /// on the target: the common ones plus its signature, or the Hidra's own pool. A projectile is
+    /// always in reach, so the draw never comes up empty.
+    /// </summary>
+    static Golpe Escolhe(Chefe c, PlayerState alvo, float dist, ref Rng r)
+    {
+        var rel = alvo.Position - c.Pos;
+        float h = MathF.Sqrt(rel.X * rel.X + rel.Z * rel.Z);
+        float dy = MathF.Abs(rel.Y);
+        var assinatura = Assinatura(c.Tipo);
+        Golpe[] pool = c.Tipo == TipoChefe.Hidra
+            ? [Golpe.SalvaDeBocas, Golpe.Cuspe, Golpe.Salva]
+            : [Golpe.Baque, Golpe.Varredura, Golpe.Investida, Golpe.Patada, Golpe.Cuspe, assinatura];
+        Span<float> pesos = stackalloc float[pool.Length];
+        float total = 0;
+        for (int i = 0; i < pool.Length; i++)
+        {
+            if (!ChegaLa(c, pool[i], h, dy)) continue;
+            pesos[i] = pool[i] == assinatura ? 1f + c.Fase * AssinaturaPorFase : 1f;
+            total += pesos[i];
+        }
+        float sorteio = r.Float() * total;
+        var escolhido = Golpe.Cuspe;
+        for (int i = 0; i < pool.Length; i++)
+        {
+            if (pesos[i] <= 0) continue;
+            escolhido = pool[i];
+            if ((sorteio -= pesos[i]) < 0) break;
+        }
+        return escolhido;
+    }
+
+    /// <summary>
+    /// Whether the move can land on a target h away horizontally and dy above or below, by the
+    /// gates Acerta applies.
+    /// </summary>
+    static bool ChegaLa(Chefe c, Golpe g, float h, float dy) => g switch
+    {
+        // The ring spares anyone point-blank.
+        Golpe.MareDeOssos => h > 2.2f && h < Alcance(g) && dy < 3f,
+        Golpe.Vaga or Golpe.Pisao => h < Alcance(g) && dy < 3f,
+        Golpe.SalvaDeBocas => h <= Alcance(g) && dy <= 4f,
+        // Projectiles are aimed at the target, so height does not gate them.
+        Golpe.Cuspe or Golpe.Salva => h < Alcance(g),
+        // Investida closes in at 2.4× speed over the second half of its telegraph.
+        Golpe.Investida => h <= Alcance(g) + Da(c.Tipo).Velocidade * 2.4f * Telegrafo(g, c.Fase) * 0.5f && dy <= 2.6f,
+        _ => h <= Alcance(g) && dy <= 2.6f,
+    };
+
     public static void Tick(SimWorld w)
     {
         foreach (var c in w.Chefes) TickChefe(w, c);
@@ -1059,26 +1114,26 @@ public static partial class Chefes
         {
             if (c.Prime < 4)
             {
-                Queda.Larga(w, onde, TipoItem.Material, 13 + c.Prime, 1, ref r, default(Vector3), true, null);
-                Queda.Larga(w, onde, TipoItem.Fragmento, c.Prime + 1, 1, ref r, default(Vector3), true, null);
+                Queda.Larga(w, onde, TipoItem.Recurso, 13 + c.Prime, 1, ref r, default(Vector3), true, null);
+                Queda.Larga(w, onde, TipoItem.PedacoDeMapa, c.Prime + 1, 1, ref r, default(Vector3), true, null);
                 if (c.Prime == 0)
-                    Queda.Larga(w, onde, TipoItem.Material, 17, 1, ref r, default(Vector3), true, null);
+                    Queda.Larga(w, onde, TipoItem.Recurso, 17, 1, ref r, default(Vector3), true, null);
             }
             else
             {
-                Queda.Larga(w, onde, TipoItem.Material, 12, 3, ref r, default(Vector3), true, null);
+                Queda.Larga(w, onde, TipoItem.Recurso, 12, 3, ref r, default(Vector3), true, null);
             }
             return;
         }
         if (c.Tipo == TipoChefe.Hidra)
         {
-            Queda.Larga(w, onde, TipoItem.Material, 25, 3, ref r, default(Vector3), true, null);
-            Queda.Larga(w, onde, TipoItem.Material, GrausDeMaterial.Sub(TipoRecurso.CouroCru, 4), 8, ref r, default(Vector3), true, null);
+            Queda.Larga(w, onde, TipoItem.Recurso, 25, 3, ref r, default(Vector3), true, null);
+            Queda.Larga(w, onde, TipoItem.Recurso, GrausDeMaterial.Sub(TipoRecurso.CouroCru, 4), 8, ref r, default(Vector3), true, null);
             return;
         }
         // Non-wanderers and lair bosses get one material 11.
         if (!c.Errante || c.DoCovil)
-            Queda.Larga(w, onde, TipoItem.Material, 11, 1, ref r, default(Vector3), true, null);
+            Queda.Larga(w, onde, TipoItem.Recurso, 11, 1, ref r, default(Vector3), true, null);
         foreach (var ilha in w.Islands)
         {
             if (ilha.Seed != c.SementeDaIlha) continue;

@@ -79,7 +79,7 @@ public static class Combate
 
     public const float RaioCorpoPub = RaioCorpo;
 
-    public static int RespawnTicks => (int)(SimConfig.RespawnEsqueletoSeg * SimConfig.Hz);
+    public static int RespawnTicks => (int)(SimConfig.RespawnEsqueletoSeg * OceanClock.TickRate);
 
     /// <summary>
     /// Kill XP grows by 5 per level: a level 3 skeleton gives 10 + 15 = 25.
@@ -616,10 +616,10 @@ public static class Combate
     private static void TickJogador(SimWorld w, PlayerState p, in InputCommand cmd, int id)
     {
         if (p.Morto) return;
-        p.InvulTime = MathF.Max(0f, p.InvulTime - SimConfig.DeltaTime);
-        p.HurtTime = MathF.Max(0f, p.HurtTime - SimConfig.DeltaTime);
-        if (p.RollTime > 0f) p.RollTime -= SimConfig.DeltaTime;
-        if (p.BuffComidaTempo > 0f) p.BuffComidaTempo -= SimConfig.DeltaTime;
+        p.InvulTime = MathF.Max(0f, p.InvulTime - SimConfig.Dt);
+        p.HurtTime = MathF.Max(0f, p.HurtTime - SimConfig.Dt);
+        if (p.RollTime > 0f) p.RollTime -= SimConfig.Dt;
+        if (p.BuffComidaTempo > 0f) p.BuffComidaTempo -= SimConfig.Dt;
 
         Cacadas.PagaSeCumpriu(w, p);
 
@@ -630,10 +630,10 @@ public static class Combate
         // Life regenerates only after HurtTime has run out; MachucaJogador sets it to 0.4 on each
         // hit. Mana regenerates regardless. Both are capped at their maximum.
         if (p.Vida > 0f && p.Vida < vidaMax && p.HurtTime <= 0f)
-            p.Vida = MathF.Min(vidaMax, p.Vida + (Ficha.RegenVida(in p.Atrib) + rv) * SimConfig.DeltaTime);
+            p.Vida = MathF.Min(vidaMax, p.Vida + (Ficha.RegenVida(in p.Atrib) + rv) * SimConfig.Dt);
         float manaMax = Habilidades.ManaMax(p);
         if (p.Mana < manaMax)
-            p.Mana = MathF.Min(manaMax, p.Mana + (Ficha.RegenMana(in p.Atrib) + rm) * SimConfig.DeltaTime);
+            p.Mana = MathF.Min(manaMax, p.Mana + (Ficha.RegenMana(in p.Atrib) + rm) * SimConfig.Dt);
 
         // A player on a ladder, climbing, carrying, stunned, with a busy hand or at a ship station
         // cannot block, roll or attack this tick.
@@ -644,7 +644,7 @@ public static class Combate
         p.Bloqueando = manobra && cmd.IsHeld(Buttons.Block) && p.AttackTime < 0f && p.RollTime <= 0f;
         if (p.Bloqueando && cmd.HasAim) p.FacingYaw = MathF.Atan2(cmd.AimX, cmd.AimZ);
 
-        if (p.RollCd > 0f) p.RollCd = MathF.Max(0f, p.RollCd - SimConfig.DeltaTime);
+        if (p.RollCd > 0f) p.RollCd = MathF.Max(0f, p.RollCd - SimConfig.Dt);
         // A roll needs all of these: a press, no roll or cooldown running, feet on the ground, not
         // swimming, a move input and enough stamina. It goes along the normalised move input and
         // holds off stamina regeneration.
@@ -669,7 +669,7 @@ public static class Combate
             if (mirado && cmd.IsHeld(Buttons.Use) && p.RollTime <= 0f && p.Mana >= custo)
             {
                 float cad = fan.Velocidade * Ficha.MultVelConjuracao(in p.Atrib) * Habilidades.MultConjura(p);
-                p.Puxada = MathF.Min(1f, p.Puxada + cad * SimConfig.DeltaTime * 0.9f);
+                p.Puxada = MathF.Min(1f, p.Puxada + cad * SimConfig.Dt * 0.9f);
                 p.AttackTime = -1f;
                 if (p.Puxada >= 1f) { Conjura(w, p, in cmd, in fan, custo, 1f); p.Puxada = 0f; }
             }
@@ -686,8 +686,8 @@ public static class Combate
             var fa = Vestuario.FichaDaMao(p);
             bool puxando = mirado && cmd.IsHeld(Buttons.Use) && p.RollTime <= 0f;
             bool carrega = Aljava.TemEmUso(p);
-            p.CoronhadaCd = MathF.Max(0f, p.CoronhadaCd - SimConfig.DeltaTime);
-            p.CoronhadaTempo = MathF.Max(0f, p.CoronhadaTempo - SimConfig.DeltaTime);
+            p.CoronhadaCd = MathF.Max(0f, p.CoronhadaCd - SimConfig.Dt);
+            p.CoronhadaTempo = MathF.Max(0f, p.CoronhadaTempo - SimConfig.Dt);
             // With a bow, Block does a butt strike instead of a block. It has a 0.9 s cooldown,
             // base damage 9, reach 1.7, posture weight 0.6 and knockback 0.95. Its default weapon
             // sheet adds no burn or freeze.
@@ -705,7 +705,7 @@ public static class Combate
             if (puxando && carrega)
             {
                 float carga = fa.CadenciaCom(in p.Atrib) * Habilidades.MultPuxada(p);
-                p.Puxada = MathF.Min(1f, p.Puxada + carga * SimConfig.DeltaTime * 0.9f);
+                p.Puxada = MathF.Min(1f, p.Puxada + carga * SimConfig.Dt * 0.9f);
                 p.AttackTime = -1f;
                 if (p.Puxada >= 1f) { Atira(w, p, in cmd, in fa); p.Puxada = 0f; }
             }
@@ -722,7 +722,7 @@ public static class Combate
         if (p.AttackTime >= 0f)
         {
             if (cmd.HasAim) p.FacingYaw = MathF.Atan2(cmd.AimX, cmd.AimZ);
-            p.AttackTime += SimConfig.DeltaTime;
+            p.AttackTime += SimConfig.Dt;
             // The hit lands once per swing, when AttackTime passes the same share of AtaqueDur
             // that SabreHitT is of SabreDur. HitDone stops it from repeating.
             if (!p.HitDone && p.AttackTime >= p.AtaqueDur * (SabreHitT / SabreDur))
@@ -865,8 +865,8 @@ public static class Combate
                 if (chao <= float.MinValue) chao = w.GroundY;
                 if (fl.Pos.Y > chao + 0.06f)
                 {
-                    fl.VelY -= SimConfig.Gravity * SimConfig.DeltaTime;
-                    float n = fl.Pos.Y + fl.VelY * SimConfig.DeltaTime;
+                    fl.VelY -= SimConfig.Gravity * SimConfig.Dt;
+                    float n = fl.Pos.Y + fl.VelY * SimConfig.Dt;
                     if (n <= chao + 0.06f) { n = chao + 0.06f; fl.VelY = 0f; }
                     fl.Pos = new Vector3(fl.Pos.X, n, fl.Pos.Z);
                 }
@@ -971,8 +971,8 @@ public static class Combate
             // short of a surface, and gravity is scaled to 0.55.
             if (w.Tick >= f.MorreNoTick) { w.Flechas.RemoveAt(i); continue; }
             f.Ant = f.Pos;
-            f.Vel.Y -= SimConfig.Gravity * Telegrafo * SimConfig.DeltaTime;
-            f.Pos += f.Vel * SimConfig.DeltaTime;
+            f.Vel.Y -= SimConfig.Gravity * Telegrafo * SimConfig.Dt;
+            f.Pos += f.Vel * SimConfig.Dt;
             bool fim = false;
             // Arrows with a negative owner are hostile and only hit players, within 0.55
             // horizontally and from the feet to 1.8 up. A player hit removes the arrow without
@@ -1149,7 +1149,7 @@ public static class Combate
                     var r2 = new Rng(e.Seed ^ 0x51F7);
                     if (r2.Float() < 0.35f)
                         Queda.Espalha(w, new Vector3(e.Pos.X, e.Pos.Y + 0.8f, e.Pos.Z),
-                            TipoItem.Arma, Materias.Molde(e.Arma), 1, e.Seed);
+                            TipoItem.Espada, Materias.Molde(e.Arma), 1, e.Seed);
                 }
             }
         }
@@ -1237,8 +1237,8 @@ public static class Combate
         // Burning can kill a skeleton, and such a death grants no XP.
         if (e.QueimaTempo > 0f && e.Estado != EstadoEsq.Morto)
         {
-            e.QueimaTempo -= SimConfig.DeltaTime;
-            e.Vida -= e.QueimaDps * SimConfig.DeltaTime;
+            e.QueimaTempo -= SimConfig.Dt;
+            e.Vida -= e.QueimaDps * SimConfig.Dt;
             if (e.Vida <= 0f)
             {
                 e.Estado = EstadoEsq.Morto;
@@ -1246,7 +1246,7 @@ public static class Combate
                 e.RespawnAtTick = e.Navio == null ? w.Tick + RespawnTicks : int.MaxValue;
             }
         }
-        if (e.GeloTempo > 0f) e.GeloTempo -= SimConfig.DeltaTime;
+        if (e.GeloTempo > 0f) e.GeloTempo -= SimConfig.Dt;
 
         if (e.Estado == EstadoEsq.Morto)
         {
@@ -1279,9 +1279,9 @@ public static class Combate
             return;
         }
 
-        e.Hurt = MathF.Max(0f, e.Hurt - SimConfig.DeltaTime);
-        e.Cooldown = MathF.Max(0f, e.Cooldown - SimConfig.DeltaTime);
-        e.Lentidao = MathF.Max(0f, e.Lentidao - SimConfig.DeltaTime);
+        e.Hurt = MathF.Max(0f, e.Hurt - SimConfig.Dt);
+        e.Cooldown = MathF.Max(0f, e.Cooldown - SimConfig.Dt);
+        e.Lentidao = MathF.Max(0f, e.Lentidao - SimConfig.Dt);
         Cai(w, e);
 
         // The target is the nearest live player by horizontal distance. Height is checked only in
@@ -1347,7 +1347,7 @@ public static class Combate
             }
             case EstadoEsq.Ataca:
             {
-                e.Timer += SimConfig.DeltaTime;
+                e.Timer += SimConfig.Dt;
                 if (alvo != null) e.Yaw = MathF.Atan2(alvo.Position.X - e.Pos.X, alvo.Position.Z - e.Pos.Z);
                 var fan = Vestuario.FichaDaMao(e.Arma);
                 float telegrafo = TelegrafoDe(e);
@@ -1357,7 +1357,7 @@ public static class Combate
                     // The shot or blow happens exactly once, on the tick where Timer first reaches
                     // the telegraph time (previous Timer < telegraph ≤ Timer). No target on that
                     // tick means no attack.
-                    if (e.Timer - SimConfig.DeltaTime < telegrafo && e.Timer >= telegrafo && alvo != null)
+                    if (e.Timer - SimConfig.Dt < telegrafo && e.Timer >= telegrafo && alvo != null)
                     {
                         float dano = fan.DanoCom(in e.Atrib) * cl.MultDano;
                         Classes.Dispara(w, e, alvo, dano);
@@ -1366,7 +1366,7 @@ public static class Combate
                 }
                 else
                 {
-                    if (e.Timer - SimConfig.DeltaTime < telegrafo && e.Timer >= telegrafo && alvo != null)
+                    if (e.Timer - SimConfig.Dt < telegrafo && e.Timer >= telegrafo && alvo != null)
                     {
                         float dx = alvo.Position.X - e.Pos.X, dz = alvo.Position.Z - e.Pos.Z;
                         float d2 = MathF.Sqrt(dx * dx + dz * dz);
@@ -1417,8 +1417,8 @@ public static class Combate
             if (e.Pos.Y < chao) e.Pos = new Vector3(e.Pos.X, chao, e.Pos.Z);
             e.VelY = 0f; return;
         }
-        e.VelY -= SimConfig.Gravity * SimConfig.DeltaTime;
-        float ny = e.Pos.Y + e.VelY * SimConfig.DeltaTime;
+        e.VelY -= SimConfig.Gravity * SimConfig.Dt;
+        float ny = e.Pos.Y + e.VelY * SimConfig.Dt;
         if (ny <= chao) { ny = chao; e.VelY = 0f; }
         e.Pos = new Vector3(e.Pos.X, ny, e.Pos.Z);
     }
@@ -1466,9 +1466,9 @@ public static class Combate
         // If the distance has not shrunk by 0.02 per call for 0.5 s, the skeleton sidesteps for
         // 1.5 s. It always picks the same side, from its seed's lowest bit.
         if (d < e.DistAnterior - 0.02f) e.SemAvanco = 0f;
-        else e.SemAvanco += SimConfig.DeltaTime;
+        else e.SemAvanco += SimConfig.Dt;
         e.DistAnterior = d;
-        if (e.ContornaTempo > 0f) e.ContornaTempo -= SimConfig.DeltaTime;
+        if (e.ContornaTempo > 0f) e.ContornaTempo -= SimConfig.Dt;
         else if (e.SemAvanco > 0.5f)
         {
             e.ContornaTempo = 1.5f;
@@ -1485,20 +1485,20 @@ public static class Combate
             float ax = (dx / d) * 0.35f, az = (dz / d) * 0.35f;
             float tx = ox + ax, tz = oz + az;
             float ml = MathF.Sqrt(tx * tx + tz * tz);
-            mx = tx / ml * vel * SimConfig.DeltaTime;
-            mz = tz / ml * vel * SimConfig.DeltaTime;
+            mx = tx / ml * vel * SimConfig.Dt;
+            mz = tz / ml * vel * SimConfig.Dt;
         }
         else
         {
-            mx = (dx / d) * vel * SimConfig.DeltaTime;
-            mz = (dz / d) * vel * SimConfig.DeltaTime;
+            mx = (dx / d) * vel * SimConfig.Dt;
+            mz = (dz / d) * vel * SimConfig.Dt;
         }
         // Tries the full move, then only X, then only Z, so a skeleton slides along walls. The
         // stride counter advances only on success.
         bool andou = MoveEsqueleto(w, e, new Vector3(mx, 0f, mz))
                    || MoveEsqueleto(w, e, new Vector3(mx, 0f, 0f))
                    || MoveEsqueleto(w, e, new Vector3(0f, 0f, mz));
-        if (andou) e.Passada += vel * SimConfig.DeltaTime * 2.6f;
+        if (andou) e.Passada += vel * SimConfig.Dt * 2.6f;
     }
 
     private static bool MoveEsqueleto(SimWorld w, Esqueleto e, Vector3 delta)

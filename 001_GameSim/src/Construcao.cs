@@ -173,7 +173,7 @@ namespace GameSim
             // O chão: só a borda, em pedra.
             for (int x = 0; x < nx; x++)
                 for (int z = 0; z < nz; z++)
-                    if (Borda(x, z, nx, nz)) v.Set(x, 0, z, (byte)BlocoCasa.Pedra);
+                    if (Borda(x, z, nx, nz)) v.Set(x, 0, z, (byte)BlocoCasa.PedraBase);
 
             for (int y = 1; y <= pe; y++)
                 for (int x = 0; x < nx; x++)
@@ -192,10 +192,10 @@ namespace GameSim
             for (int y = 1; y <= 3; y++) { v.Set(dx, y, 0, (byte)BlocoCasa.Ar); v.Set(dx + 1, y, 0, (byte)BlocoCasa.Ar); }
 
             // A soleira: deitada no chão, na porta, pra dizer aonde se pisa primeiro.
-            v.Set(dx, 0, 0, (byte)BlocoCasa.Prancha);
+            v.Set(dx, 0, 0, (byte)BlocoCasa.Assoalho);
             // The planks keep the floor under the door filled, which PoeToldo needs in order to
             // count the door as an opening.
-            v.Set(dx + 1, 0, 0, (byte)BlocoCasa.Prancha);
+            v.Set(dx + 1, 0, 0, (byte)BlocoCasa.Assoalho);
 
             // Telha ou ardósia, conforme quem ergueu. Em declive, mais alto na frente e descendo pro fundo.
             byte telha = rng.Float() < 0.55f ? (byte)BlocoCasa.Telha : (byte)BlocoCasa.Ardosia;
@@ -233,7 +233,7 @@ namespace GameSim
 
             for (int x = 0; x < nx; x++)
                 for (int z = 0; z < nz; z++)
-                    v.Set(x, 0, z, Borda(x, z, nx, nz) ? (byte)BlocoCasa.Pedra : (byte)BlocoCasa.Prancha);
+                    v.Set(x, 0, z, Borda(x, z, nx, nz) ? (byte)BlocoCasa.PedraBase : (byte)BlocoCasa.Assoalho);
 
             for (int y = 1; y <= pe; y++)
                 for (int x = 0; x < nx; x++)
@@ -252,12 +252,12 @@ namespace GameSim
             // rise one block above the opening.
             for (int y = 1; y <= 4; y++) { v.Set(dx, y, 0, (byte)BlocoCasa.Ar); v.Set(dx + 1, y, 0, (byte)BlocoCasa.Ar); }
             for (int y = 1; y <= 5; y++) { v.Set(dx - 1, y, 0, (byte)BlocoCasa.Viga); v.Set(dx + 2, y, 0, (byte)BlocoCasa.Viga); }
-            v.Set(dx, 0, 0, (byte)BlocoCasa.Prancha);
-            v.Set(dx + 1, 0, 0, (byte)BlocoCasa.Prancha);
+            v.Set(dx, 0, 0, (byte)BlocoCasa.Assoalho);
+            v.Set(dx + 1, 0, 0, (byte)BlocoCasa.Assoalho);
 
             // as lanternas, uma de cada lado da porta
-            v.Set(dx - 2, 4, -1, (byte)BlocoCasa.Metal); v.Set(dx - 2, 3, -1, (byte)BlocoCasa.Cobre);
-            v.Set(dx + 3, 4, -1, (byte)BlocoCasa.Metal); v.Set(dx + 3, 3, -1, (byte)BlocoCasa.Cobre);
+            v.Set(dx - 2, 4, -1, (byte)BlocoCasa.Metal); v.Set(dx - 2, 3, -1, (byte)BlocoCasa.Lume);
+            v.Set(dx + 3, 4, -1, (byte)BlocoCasa.Metal); v.Set(dx + 3, 3, -1, (byte)BlocoCasa.Lume);
 
             // Front windows go at x 1..2 and nx - 3..nx - 2, just inside the corners.
             Jan(1);
@@ -301,7 +301,7 @@ namespace GameSim
             // The material draws come after the size draws, and moving them would change every
             // house for its seed.
             byte parede = rng.Float() < 0.4f ? (byte)BlocoCasa.Tabua : (byte)BlocoCasa.Reboco;
-            byte telha = rng.Float() < 0.35f ? (byte)BlocoCasa.Ardosia : (byte)BlocoCasa.Palha;
+            byte telha = rng.Float() < 0.35f ? (byte)BlocoCasa.Ardosia : (byte)BlocoCasa.Telha;
             // fiadas do telhado: meia profundidade, mais uma
             int j = (nz + 1) / 2 + 1;
             // Height pe + j + 5 covers the ridge at pe + j and the chimney cap at pe + 7, since nz
@@ -324,7 +324,7 @@ namespace GameSim
 
             for (int x = 0; x < nx; x++)
                 for (int z = 0; z < nz; z++)
-                    v.Set(x, 0, z, Borda(x, z, nx, nz) ? (byte)BlocoCasa.Pedra : (byte)BlocoCasa.Prancha);
+                    v.Set(x, 0, z, Borda(x, z, nx, nz) ? (byte)BlocoCasa.PedraBase : (byte)BlocoCasa.Assoalho);
 
             // Paredes de fora, com viga nos cantos, a cada quatro blocos e no alto.
             for (int y = 1; y <= pe; y++)
@@ -380,7 +380,7 @@ namespace GameSim
                 // z = 2..3. With pe = 5, stone runs from y 8 to 11 with a beam cap at 12.
                 int cz = rng.Float() < 0.5f ? 2 : nx - 3;
                 int top = pe + 1 + 3;
-                for (int y = top - 1; y <= top + 2; y++) { v.Set(cz, y, 2, (byte)BlocoCasa.Pedra); v.Set(cz, y, 3, (byte)BlocoCasa.Pedra); }
+                for (int y = top - 1; y <= top + 2; y++) { v.Set(cz, y, 2, (byte)BlocoCasa.PedraBase); v.Set(cz, y, 3, (byte)BlocoCasa.PedraBase); }
                 v.Set(cz, top + 3, 2, (byte)BlocoCasa.Viga); v.Set(cz, top + 3, 3, (byte)BlocoCasa.Viga);
             }
 
@@ -422,14 +422,14 @@ namespace GameSim
             int nx = rng.Int(15, 21);
             int nz = rng.Int(12, 17);
             int pe = rng.Int(7, 10);
-            byte telha = rng.Float() < 0.6f ? (byte)BlocoCasa.Ardosia : (byte)BlocoCasa.Palha;
+            byte telha = rng.Float() < 0.6f ? (byte)BlocoCasa.Ardosia : (byte)BlocoCasa.Telha;
             // (nz + 3) / 2 equals the j of the other builders, so the ridge at pe + j fits.
             var v = new Voxels(-1, 0, -1, nx + 2, pe + (nz + 3) / 2 + 4, nz + 2);
             var casa = new Construcao(TipoCasa.Armazem, seed, v);
 
             for (int x = 0; x < nx; x++)
                 for (int z = 0; z < nz; z++)
-                    v.Set(x, 0, z, Borda(x, z, nx, nz) ? (byte)BlocoCasa.Pedra : (byte)BlocoCasa.Prancha);
+                    v.Set(x, 0, z, Borda(x, z, nx, nz) ? (byte)BlocoCasa.PedraBase : (byte)BlocoCasa.Assoalho);
 
             for (int y = 1; y <= pe; y++)
                 for (int x = 0; x < nx; x++)
@@ -472,12 +472,12 @@ namespace GameSim
             // The deck sits on row DeckY = 3, alternating plank and board by z row.
             for (int z = 0; z < comp; z++)
                 for (int x = 0; x < largo; x++)
-                    v.Set(x, 3, z, (z & 1) == 0 ? (byte)BlocoCasa.Prancha : (byte)BlocoCasa.Tabua);
+                    v.Set(x, 3, z, (z & 1) == 0 ? (byte)BlocoCasa.Assoalho : (byte)BlocoCasa.Tabua);
 
             for (int x = 0; x < largo; x++)
             {
-                v.Set(x, 2, 0, (byte)BlocoCasa.Pedra);     // soleira: a cabeça do molhe, em pedra
-                v.Set(x, 1, 0, (byte)BlocoCasa.Pedra);
+                v.Set(x, 2, 0, (byte)BlocoCasa.PedraBase);     // soleira: a cabeça do molhe, em pedra
+                v.Set(x, 1, 0, (byte)BlocoCasa.PedraBase);
             }
 
             // comp = 20 gives posts at z = 18 and 10.

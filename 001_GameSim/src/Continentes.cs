@@ -46,7 +46,7 @@ namespace GameSim
                 foreach (var f in ilhas)
                 {
                     if (saida.Count >= Cargos) break;
-                    bool fora = f.Papel is PapelDaIlha.Nenhum or PapelDaIlha.Recife or PapelDaIlha.Rochedo;
+                    bool fora = f.Papel is PapelDaIlha.Berco or PapelDaIlha.Recife or PapelDaIlha.Ilhota;
                     // The negated test skips islands the first pass already took. Below
                     // PorteMinimo, only a radius of 250 or more qualifies here.
                     if (!fora && !(f.Raio >= Biomas.PorteMinimo) && f.Raio >= 250) saida.Add(f);
@@ -54,7 +54,7 @@ namespace GameSim
                 foreach (var f in ilhas)
                 {
                     if (saida.Count >= Cargos) break;
-                    if (f.Papel is PapelDaIlha.Nenhum or PapelDaIlha.Recife or PapelDaIlha.Rochedo) continue;
+                    if (f.Papel is PapelDaIlha.Berco or PapelDaIlha.Recife or PapelDaIlha.Ilhota) continue;
                     bool usada = false;
                     // Duplicates are matched by Semente. The list can still end under Cargos when
                     // too few islands qualify.

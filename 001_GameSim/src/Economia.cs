@@ -69,7 +69,7 @@ public static class Economia
         if (Negociavel(it.Tipo)) return it.Valor;
         // Tools, weapons and armour pay a recipe-based value. Any other type pays 0, so
         // VenderSlotPara refuses it.
-        return it.Tipo is TipoItem.Ferramenta or TipoItem.Arma or TipoItem.Armadura
+        return it.Tipo is TipoItem.Ferramenta or TipoItem.Espada or TipoItem.Veste or TipoItem.Chapeu
             ? ValorEquip(it.Tipo, it.Sub) : 0;
     }
 
@@ -82,7 +82,7 @@ public static class Economia
             _valorEquip = new Dictionary<(TipoItem, int), int>();
             foreach (Receita receita in Oficina.Livro)
             {
-                if (receita.Saida is not (TipoItem.Ferramenta or TipoItem.Arma or TipoItem.Armadura)) continue;
+                if (receita.Saida is not (TipoItem.Ferramenta or TipoItem.Espada or TipoItem.Veste or TipoItem.Chapeu)) continue;
                 int soma = 0;
                 foreach (Ingrediente ing in receita.Custa)
                     soma += ItemPilha.De(ing.Tipo, ing.Sub, 1).Valor * ing.Qtd;
@@ -137,7 +137,7 @@ public static class Economia
         Papel.Alfaiate => new[] { (TipoItem.Recurso, 6), (TipoItem.Recurso, 3) },
         Papel.Itens => new[] { (TipoItem.Recurso, 4), (TipoItem.Recurso, 2) },
         Papel.Taberna => new[] { (TipoItem.Comida, 12), (TipoItem.Comida, 13), (TipoItem.Comida, 14) },
-        Papel.Armas => new[] { (TipoItem.Recurso, 9), (TipoItem.Municao, 0) },
+        Papel.Armas => new[] { (TipoItem.Recurso, 9), (TipoItem.Flecha, 0) },
         _ => Array.Empty<(TipoItem, int)>()
     };
 }

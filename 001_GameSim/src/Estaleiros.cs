@@ -323,7 +323,7 @@ namespace GameSim
                     for (int iz = hull.Z0; iz < hull.Z0 + hull.NZ; iz++)
                     {
                         BlocoNavio b = hull.Get(ix, iy, iz);
-                        if (b == BlocoNavio.Vazio || !PlantaNavio.NaGrade(ix, iy, iz)) continue;
+                        if (b == BlocoNavio.Ar || !PlantaNavio.NaGrade(ix, iy, iz)) continue;
                         home.Casco.Set(ix, iy, iz, b);
                     }
             home.Pecas.Add(new PecaDaPlanta { Tipo = TipoPeca.Timao, X = 0f, Y = 1.5f, Z = -4.5f });
@@ -345,7 +345,7 @@ namespace GameSim
                     for (int iz = hull.Z0; iz < hull.Z0 + hull.NZ; iz++)
                     {
                         BlocoNavio b = hull.Get(ix, iy, iz);
-                        if (b == BlocoNavio.Vazio || !PlantaNavio.NaGrade(ix, iy, iz)) continue;
+                        if (b == BlocoNavio.Ar || !PlantaNavio.NaGrade(ix, iy, iz)) continue;
                         home.Casco.Set(ix, iy, iz, b);
                     }
             // The wheel sits at quarterdeck height, DeckY plus QuarterH.
@@ -410,7 +410,7 @@ namespace GameSim
                     // of the grid unset.
                     if (ix > 9) break;   // passou do fim da grade
                     // Empty runs only move the cursor, and no Set is made for them.
-                    if ((BlocoNavio)rle[i + 1] != BlocoNavio.Vazio) p.Casco.Set(ix, iy, iz, (BlocoNavio)rle[i + 1]);
+                    if ((BlocoNavio)rle[i + 1] != BlocoNavio.Ar) p.Casco.Set(ix, iy, iz, (BlocoNavio)rle[i + 1]);
                     Avanca();
                 }
             }
@@ -458,7 +458,7 @@ namespace GameSim
                     {
                         var b = p.Casco.Get(ix, iy, iz);
                         // Blocks shifted past the grid edge are dropped.
-                        if (b == BlocoNavio.Vazio || !PlantaNavio.NaGrade(ix + dx, iy, iz + dz)) continue;
+                        if (b == BlocoNavio.Ar || !PlantaNavio.NaGrade(ix + dx, iy, iz + dz)) continue;
                         q.Casco.Set(ix + dx, iy, iz + dz, b);
                     }
             // Pieces move by the same shift in metres, half a metre per cell.

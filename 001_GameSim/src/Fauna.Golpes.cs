@@ -265,20 +265,20 @@ public static partial class Fauna
             // is the same each time that creature dies.
             var rng = new Rng(b.Seed ^ 330826);
             Queda.Espalha(w, new Vector3(b.Pos.X, b.Pos.Y + 0.5f, b.Pos.Z),
-                TipoItem.Material, 1, (int)(6u + rng.Next() % 5u), b.Seed, default, null);
+                TipoItem.Recurso, 1, (int)(6u + rng.Next() % 5u), b.Seed, default, null);
         }
         if (d.CarneQtd > 0)
             Queda.Espalha(w, new Vector3(b.Pos.X, b.Pos.Y + 0.5f, b.Pos.Z),
-                TipoItem.Food, (int)d.Carne, d.CarneQtd * mult2, b.Seed, default, null);
+                TipoItem.Comida, (int)d.Carne, d.CarneQtd * mult2, b.Seed, default, null);
         // Hide grade follows GrauDoCouroDe, so endemics drop better hide at higher levels.
         if (d.CouroQtd > 0)
             Queda.Espalha(w, new Vector3(b.Pos.X, b.Pos.Y + 0.5f, b.Pos.Z),
-                TipoItem.Material, GrausDeMaterial.Sub(TipoRecurso.CouroCru, GrauDoCouroDe(b)),
+                TipoItem.Recurso, GrausDeMaterial.Sub(TipoRecurso.CouroCru, GrauDoCouroDe(b)),
                 d.CouroQtd * mult2, b.Seed + 1, default, null);
         // Seed offsets +1 and +2 give the hide and the jewel a scatter different from the meat's.
         if (JoiaDa(b.Tipo) is { } joia)
             Queda.Espalha(w, new Vector3(b.Pos.X, b.Pos.Y + 0.5f, b.Pos.Z),
-                TipoItem.Material, (int)joia, 1, b.Seed + 2, default, null);
+                TipoItem.Recurso, (int)joia, 1, b.Seed + 2, default, null);
         if (w.Players.TryGetValue(deQuemId, out var caca))
         {
             // Experience is 8 plus 4 per level, so a level-30 kill gives 128; it is credited only
@@ -594,6 +594,19 @@ public static partial class Fauna
             default:
                 return;
         }
+    }
+
+    /// <summary>
+    /// The move a creature starts at this horizontal distance: one of its species' moves whose
+    /// reach covers the target in 3D, as ResolveGolpe checks it, drawn evenly from rng.
+    /// Golpe.Nenhum, the plain bite, for a species with no moves.
+    /// </summary>
+    private static Golpe EscolheGolpe(Bicho b, PlayerState alvo, float dist, float alcance, ref Rng rng)
+    {
+        float dy = alvo.Position.Y - b.Pos.Y;
+        float dist3 = MathF.Sqrt(dist * dist + dy * dy);
+        var cabem = Array.FindAll(Repertorio(b.Tipo), g => alcance * AlcanceDoGolpe(g) >= dist3);
+        return cabem.Length == 0 ? Golpe.Nenhum : cabem[rng.Int(0, cabem.Length)];
     }
 
     /// <summary>Aplica o golpe ao alvo se ele estiver no alcance e no cone do golpe.</summary>

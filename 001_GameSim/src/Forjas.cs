@@ -63,7 +63,7 @@ public static class Forjas
     {
         TipoEspada.MaosNuas => MateriaDaArma.Nenhuma,
         TipoEspada.Luva => MateriaDaArma.Couro,
-        _ => (e == TipoEspada.Tabua || e == TipoEspada.Marreta) ? MateriaDaArma.Madeira : MateriaDaArma.Metal,
+        _ => (e == TipoEspada.Arco || e == TipoEspada.ArcoLongo) ? MateriaDaArma.Madeira : MateriaDaArma.Metal,
     };
 
     /// <summary>Material de cada cubo. Os espíritos não têm material.</summary>
@@ -120,20 +120,20 @@ public static class Forjas
     /// <summary>O item que o cubo custa, e de que bitola.</summary>
     public static (TipoItem Item, int Bitola) Custa(TipoCubo c) => c switch
     {
-        TipoCubo.Cobre => (TipoItem.Sucata, 8),
-        TipoCubo.Ferro => (TipoItem.Sucata, 9),
-        TipoCubo.Mitral => (TipoItem.Sucata, 10),
-        TipoCubo.Prata => (TipoItem.Sucata, 18),
-        TipoCubo.Ouro => (TipoItem.Sucata, 19),
-        TipoCubo.FerroFrio => (TipoItem.Sucata, 20),
-        TipoCubo.Adamante => (TipoItem.Sucata, 21),
-        TipoCubo.Tabua => (TipoItem.Sucata, 7),
-        TipoCubo.Couro => (TipoItem.Sucata, 6),
-        TipoCubo.Nucleo => (TipoItem.Sucata, 11),
-        TipoCubo.Gema => (TipoItem.Sucata, 12),
-        TipoCubo.GemaAbissal => (TipoItem.Sucata, 25),
-        TipoCubo.JoiaDaTerra => (TipoItem.Sucata, 26),
-        TipoCubo.JoiaDaMente => (TipoItem.Sucata, 27),
+        TipoCubo.Cobre => (TipoItem.Recurso, 8),
+        TipoCubo.Ferro => (TipoItem.Recurso, 9),
+        TipoCubo.Mitral => (TipoItem.Recurso, 10),
+        TipoCubo.Prata => (TipoItem.Recurso, 18),
+        TipoCubo.Ouro => (TipoItem.Recurso, 19),
+        TipoCubo.FerroFrio => (TipoItem.Recurso, 20),
+        TipoCubo.Adamante => (TipoItem.Recurso, 21),
+        TipoCubo.Tabua => (TipoItem.Recurso, 7),
+        TipoCubo.Couro => (TipoItem.Recurso, 6),
+        TipoCubo.Nucleo => (TipoItem.Recurso, 11),
+        TipoCubo.Gema => (TipoItem.Recurso, 12),
+        TipoCubo.GemaAbissal => (TipoItem.Recurso, 25),
+        TipoCubo.JoiaDaTerra => (TipoItem.Recurso, 26),
+        TipoCubo.JoiaDaMente => (TipoItem.Recurso, 27),
         _ => default,
     };
 

@@ -316,8 +316,8 @@ public static class Manobras
             e.Vida -= sofrido;
             // Every hit stuns for at least 0.3 s, and a longer stun already running is kept.
             e.Hurt = MathF.Max(e.Hurt, MathF.Max(0.3f, atordoa));
-            // A hit pulls a skeleton out of Burna into pursuit, with its timer restarted.
-            if (e.Estado == EstadoEsq.Burna)
+            // A hit pulls a skeleton out of Patrulha into pursuit, with its timer restarted.
+            if (e.Estado == EstadoEsq.Patrulha)
             {
                 e.Estado = EstadoEsq.Persegue;
                 e.Timer = 0f;

@@ -150,6 +150,39 @@ public static partial class OceanSurface
         return sum.Build();
     }
 
+    /// <summary>
+    /// Adds one Gerstner term per wave of the definition, scaled by the sea parameters and the
+    /// blend weight: height A·cos θ, displacement −Q·A·d·sin θ, and their derivatives in X and t.
+    /// The phase at the snapped origin is taken in double; only the local offset is float.
+    /// </summary>
+    private static void AddDefinition(ref Accumulator sum, OceanDefinition definition, in OceanSeaParameters parameters, float weight, Vector2 p, Vector2 origin, double tick)
+    {
+        if (weight <= 0f) return;
+        Vector2 local = p - origin;
+        float chop = parameters.Chop;
+        foreach (ref readonly OceanWave wave in definition.Waves)
+        {
+            float a = wave.Amplitude * parameters.AmplitudeScale * weight;
+            float k = wave.Wavenumber;
+            float omega = wave.AngularFrequency;
+            Vector2 d = wave.Direction;
+            float theta = OceanClock.PhaseAtOrigin(in wave, tick, origin) + k * Vector2.Dot(d, local);
+            float s = MathF.Sin(theta);
+            float c = MathF.Cos(theta);
+            // Gerstner displacement is a gradient field, so its Jacobian is symmetric and
+            // -Q·A·k·c·(d dᵀ) is all Build needs.
+            float qakc = chop * a * k * c;
+            sum.Height += a * c;
+            sum.Displacement -= chop * a * s * d;
+            sum.Gradient -= a * k * s * d;
+            sum.Jxx -= qakc * d.X * d.X;
+            sum.Jxz -= qakc * d.X * d.Y;
+            sum.Jzz -= qakc * d.Y * d.Y;
+            sum.HorizontalVelocity += chop * a * omega * c * d;
+            sum.VerticalVelocity += a * omega * s;
+        }
+    }
+
     private struct Accumulator
     {
         public float Height;
@@ -333,22 +366,23 @@ public static class OceanCoast
         // returned as is.
         if (exposure >= 0.9999f && marGen >= 0.9999f) return frame;
 
-        OceanPreset calmPreset = OceanPreset.Calma;
+        OceanPreset calmPreset = OceanPreset.Calm;
         OceanTuning tuning = frame.EffectiveTuning;
         OceanSeaParameters calmPrimary = OceanSeaParameters.For(calmPreset, tuning);
-        OceanWeatherFrame result = frame;
         // All three parameter sets blend toward the same calm preset and are then scaled by
         // MarVivo, so exposure 0 gives pure calm regardless of weather.
-        result.PrimaryParameters = OceanSeaParameters
-            .Lerp(calmPrimary, frame.PrimaryParameters, exposure)
-            .WithWaveScale(marGen);
-        result.SecondaryParameters = OceanSeaParameters
-            .Lerp(calmPrimary, frame.SecondaryParameters, exposure)
-            .WithWaveScale(marGen);
-        result.RegionalPeakParameters = OceanSeaParameters
-            .Lerp(calmPrimary, frame.RegionalPeakParameters, exposure)
-            .WithWaveScale(marGen);
-        return result;
+        return frame with
+        {
+            PrimaryParameters = OceanSeaParameters
+                .Lerp(calmPrimary, frame.PrimaryParameters, exposure)
+                .WithWaveScale(marGen),
+            SecondaryParameters = OceanSeaParameters
+                .Lerp(calmPrimary, frame.SecondaryParameters, exposure)
+                .WithWaveScale(marGen),
+            RegionalPeakParameters = OceanSeaParameters
+                .Lerp(calmPrimary, frame.RegionalPeakParameters, exposure)
+                .WithWaveScale(marGen),
+        };
     }
 
     public static OceanSurfaceSample SampleWorld(SimWorld world, Vector2 position, in OceanWeatherFrame frame)

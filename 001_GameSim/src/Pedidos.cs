@@ -408,7 +408,7 @@ public static class Pedidos
                 // Ferramenta de construir e mesa nao vao pro chao se o ponto cai dentro do convés.
                 var navio = w.Ship;
                 bool noNavio = navio != null &&
-                    (p.CarregaTipo == TipoItem.MadeiraGancho || p.CarregaTipo == TipoItem.Estilete || p.CarregaTipo == TipoItem.Mesa);
+                    (p.CarregaTipo == TipoItem.Bau || p.CarregaTipo == TipoItem.Bancada || p.CarregaTipo == TipoItem.Mesa);
                 if (noNavio)
                 {
                     // For a pure rotation the transpose is its inverse, so this maps the drop

@@ -470,8 +470,8 @@ public static class Piratas
         var itens = 1 + (nivel >= 40 ? 1 : 0) + (r.Float() < 0.35f ? 1 : 0);
         var ang = r.Float() * MathF.PI * 2f;
         var fundo = new Vector3(sh.Position.X + MathF.Sin(ang) * 3f, 0.3f, sh.Position.Z + MathF.Cos(ang) * 3f);
-        // 6 to 12 units of wood.
-        Queda.Larga(w, fundo, TipoItem.Madeira, 28, 6 + (int)(r.Next() % 7), ref r).Carencia = 30;
+        // 6 to 12 cannonballs.
+        Queda.Larga(w, fundo, TipoItem.Recurso, 28, 6 + (int)(r.Next() % 7), ref r).Carencia = 30;
         for (var i = 0; i < itens; i++)
         {
             var tesouro = Viagens.TesouroDe(nivel, r.Next());

@@ -118,17 +118,17 @@ public sealed class Planta
         {
             int tx = r.Int(-raio, raio + 1), tz = r.Int(-raio, raio + 1);
             int alt = r.Int(3, 8);
-            for (int y = 0; y < alt; y++) v.Set(tx, y, tz, (byte)BlocoVeg.Haste);   // caule
+            for (int y = 0; y < alt; y++) v.Set(tx, y, tz, (byte)BlocoVeg.Caule);   // caule
 
-            // A flor no topo. O miolo é amarelo (Polen); o resto é o anel de pétalas.
+            // A flor no topo. O miolo é amarelo (Miolo); o resto é o anel de pétalas.
             v.Set(tx, alt, tz, (byte)petala);
             if (cheia)
             {
                 v.Set(tx + 1, alt, tz, (byte)petala); v.Set(tx - 1, alt, tz, (byte)petala);
                 v.Set(tx, alt, tz + 1, (byte)petala); v.Set(tx, alt, tz - 1, (byte)petala);
-                // The centre is set last so Polen replaces the petal written at the same cell
+                // The centre is set last so Miolo replaces the petal written at the same cell
                 // above. Swapping the order would hide the pollen.
-                v.Set(tx, alt, tz, (byte)BlocoVeg.Polen);
+                v.Set(tx, alt, tz, (byte)BlocoVeg.Miolo);
             }
             // The flower head sits at y = alt, so the height counts one row above the stem.
             if (alt + 1 > topo) topo = alt + 1;
@@ -161,7 +161,7 @@ public sealed class Planta
         bool frutos = r.Float() < 0.35f;
 
         // tronco curto no centro
-        for (int y = 0; y <= 2; y++) v.Set(0, y, 0, (byte)BlocoVeg.Haste);
+        for (int y = 0; y <= 2; y++) v.Set(0, y, 0, (byte)BlocoVeg.Caule);
 
         // copa: elipsoide de folhas, com frutas soltas (os alimentos da ilha)
         for (int x = -raio; x <= raio; x++)
@@ -218,7 +218,7 @@ public sealed class Planta
                 // The arc is comp × (1.15u − 0.75u²). It peaks near u 0.77 at about 0.44 × comp
                 // and ends at 0.4 × comp, so the tip droops. For comp 7 the tip lands at y 3.
                 int cy = (int)MathF.Round(comp * (1.15f * u - 0.75f * u * u));
-                byte cor = n0 < 2 ? (byte)BlocoVeg.Haste : (byte)BlocoVeg.FolhaEsc;
+                byte cor = n0 < 2 ? (byte)BlocoVeg.Caule : (byte)BlocoVeg.FolhaEsc;
 
                 v.Set(cx, cy, cz, cor);
                 // pínulas: um par de lóbulos de cada lado da haste
@@ -299,12 +299,12 @@ public sealed class Planta
             {
                 float u = (float)n0 / comp;
                 v.Set(cx + (int)MathF.Round(curva * u * u), n0,
-                      cz + (int)MathF.Round(curvaZ * u * u), (byte)BlocoVeg.Haste);
+                      cz + (int)MathF.Round(curvaZ * u * u), (byte)BlocoVeg.Caule);
             }
             // pouco mais da metade das hastes tem ponta de semente
             if (r.Float() < 0.55f)
                 for (int o = comp; o < comp + 3; o++)
-                    v.Set(cx + curva, o, cz + curvaZ, (byte)BlocoVeg.Cortica);
+                    v.Set(cx + curva, o, cz + curvaZ, (byte)BlocoVeg.Espiga);
             // The three seed-tip rows count toward the height even on stems that got no tip.
             if (comp + 3 > topo) topo = comp + 3;
         }
@@ -339,7 +339,7 @@ public sealed class Planta
             for (int i = 0; i < comp; i++)
             {
                 float u = (float)i / comp;
-                v.Set(cx + (int)MathF.Round(curva * u * u), i, cz, (byte)BlocoVeg.Haste);
+                v.Set(cx + (int)MathF.Round(curva * u * u), i, cz, (byte)BlocoVeg.Caule);
             }
 
             int topoHaste = comp;
@@ -380,7 +380,7 @@ public sealed class Planta
             if (nx * nx + ny * ny + nz * nz > 1f) continue;
             // Roughly one cell in 11 is left empty as a hole.
             if (r.Next() % 11 == 0) continue;   // cavidades
-            v.Set(x, y, z, r.Next() % 3 == 0 ? (byte)BlocoVeg.Granito : (byte)BlocoVeg.Basalto);
+            v.Set(x, y, z, r.Next() % 3 == 0 ? (byte)BlocoVeg.Pedra : (byte)BlocoVeg.PedraEsc);
         }
 
         // Veins run after the body is filled because they only repaint solid cells.
@@ -501,10 +501,10 @@ public sealed class Planta
                 // disc reaches about 2.8 cells, and x and z never leave -3..3 whatever raio is.
                 if (d <= raio)
                 {
-                    v.Set(x, 0, z, (byte)BlocoVeg.Hifa);
+                    v.Set(x, 0, z, (byte)BlocoVeg.Ninho);
                     // Integer division: with raio 9 the raised rim starts at d >= 4.
                     if (d >= raio / 2)
-                        for (int y = 1; y <= cel; y++) v.Set(x, y, z, (byte)BlocoVeg.Hifa);
+                        for (int y = 1; y <= cel; y++) v.Set(x, y, z, (byte)BlocoVeg.Ninho);
                 }
             }
 
@@ -518,8 +518,8 @@ public sealed class Planta
         {
             // caras has four entries, so qtd must never exceed four or the Span indexer throws.
             var (x, z) = caras[i];
-            v.Set(x, 1, z, (byte)BlocoVeg.Pelota);
-            if (i == 0) v.Set(x, 2, z, (byte)BlocoVeg.Pelota);
+            v.Set(x, 1, z, (byte)BlocoVeg.Ovo);
+            if (i == 0) v.Set(x, 2, z, (byte)BlocoVeg.Ovo);
         }
 
         return p;
@@ -559,8 +559,8 @@ public sealed class Planta
         if (r.Float() < 0.65f)
         {
             // The cork sits right after the last neck cell.
-            v.Set(3 + raizes, 0, 0, (byte)BlocoVeg.Eucalipto);
-            v.Set(3 + raizes, 0, 1, (byte)BlocoVeg.Eucalipto);
+            v.Set(3 + raizes, 0, 0, (byte)BlocoVeg.Casca);
+            v.Set(3 + raizes, 0, 1, (byte)BlocoVeg.Casca);
         }
 
         // Conteúdo por dentro.
@@ -573,7 +573,7 @@ public sealed class Planta
         for (int i = 0; i < gomos && i < lugares.Length; i++)
         {
             var (x, y, z) = lugares[i];
-            v.Set(x, y, z, (byte)BlocoVeg.Agua);
+            v.Set(x, y, z, (byte)BlocoVeg.Papel);
         }
 
         return p;
@@ -597,11 +597,11 @@ public sealed class Planta
             for (int z = -raio; z <= raio; z++)
                 if (x * x + z * z <= raio * raio)
                 {
-                    for (int y = 0; y <= alt; y++) v.Set(x, y, z, (byte)BlocoVeg.Eucalipto);
+                    for (int y = 0; y <= alt; y++) v.Set(x, y, z, (byte)BlocoVeg.Casca);
                     // The sap disc overwrites the top layer of the trunk, so it must come after
                     // the column fill. A rim one cell wide keeps the bark colour.
                     if (x * x + z * z <= (raio - 1) * (raio - 1))
-                        v.Set(x, alt, z, (byte)BlocoVeg.Seiva);
+                        v.Set(x, alt, z, (byte)BlocoVeg.Cerne);
                 }
 
         // raízes que saem do toco pelo chão
@@ -612,7 +612,7 @@ public sealed class Planta
             float azimute = r.Float() * 6.2831855f;
             for (int i = raio; i <= raio + 2; i++)
                 v.Set((int)MathF.Round(MathF.Sin(azimute) * i), 0,
-                      (int)MathF.Round(MathF.Cos(azimute) * i), (byte)BlocoVeg.Eucalipto);
+                      (int)MathF.Round(MathF.Cos(azimute) * i), (byte)BlocoVeg.Casca);
         }
         return p;
     }

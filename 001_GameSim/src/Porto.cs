@@ -272,7 +272,7 @@ public sealed class Porto
         // before the lot test.
         if ((cabYawQ & 1) == 1) { var t = cabZ; cabZ = cabX; cabX = t; }
         // Candidate spots are tried in this order and the first free one wins. If none fits, there
-        // is no cartographer, and Guarda joins the trades.
+        // is no hut, and the cartographer joins the trades.
         foreach (var (recuo, desvio) in new[] { (8f, 9f), (10f, 9f), (6f, 10f), (12f, 10f), (8f, 12f), (14f, 12f) })
         {
             var pc = doca - new Vector3(dirx, 0f, dirz) * recuo - lateral * desvio;
@@ -294,10 +294,10 @@ public sealed class Porto
 
         // Os ofícios que ganham casa-oficina no anel em volta da praça.
         var oficios = new List<Papel>
-            { Papel.Moleiro, Papel.Casa, Papel.Ferreiro, Papel.Casa,
-              Papel.Taberna, Papel.Carvoeiro, Papel.Mercador, Papel.Pescador };
+            { Papel.Alfaiate, Papel.Casa, Papel.Ferreiro, Papel.Casa,
+              Papel.Taberna, Papel.Armas, Papel.Mercador, Papel.Itens };
         // Inserting at the front changes τ and so shifts every trade's base angle.
-        if (!temCartografo) oficios.Insert(0, Papel.Guarda);
+        if (!temCartografo) oficios.Insert(0, Papel.Cartografo);
         w.oficios = oficios.ToArray();
         w.ang0 = melhorAng + MathF.PI;
         int τ = w.oficios.Length;

@@ -77,7 +77,7 @@ public static class Postos
 
     private static bool PertoDeUmPorto(in FichaDeIlha f, Vector3 ponto)
     {
-        bool temPorto = f.Papel is PapelDaIlha.Centro or PapelDaIlha.Convento or PapelDaIlha.Mercador;
+        bool temPorto = f.Papel is PapelDaIlha.Povoada or PapelDaIlha.Berco or PapelDaIlha.Mercador;
         if (!temPorto) return false;
         float dx = ponto.X - f.Centro.X, dz = ponto.Z - f.Centro.Z;
         // Distance is measured from the shoreline, not from the island centre.

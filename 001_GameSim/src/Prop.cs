@@ -53,7 +53,7 @@ namespace GameSim
             for (int x = -11; x <= 11; x++)
             {                                                                          // chapéu de viga e cumieira de palha
                 v.Set(x, 23, 0, (byte)BlocoCasa.Viga);
-                v.Set(x, 24, -1, (byte)BlocoCasa.Palha); v.Set(x, 24, 0, (byte)BlocoCasa.Palha);
+                v.Set(x, 24, -1, (byte)BlocoCasa.Telha); v.Set(x, 24, 0, (byte)BlocoCasa.Telha);
             }
             // o giz, em manchas, alternando entre as duas beiradas do quadro
             for (int k = 0; k < 5; k++)
@@ -105,12 +105,12 @@ namespace GameSim
             var lampiao = new Prop(TipoProp.Lampiao, seed, v);
             // The post is two blocks thick, at x -1 and 0.
             for (int y = 0; y < h; y++) { v.Set(0, y, 0, (byte)BlocoCasa.Viga); v.Set(-1, y, 0, (byte)BlocoCasa.Viga); }
-            v.Set(-1, 0, -1, (byte)BlocoCasa.Pedra); v.Set(0, 0, -1, (byte)BlocoCasa.Pedra);
-            v.Set(-1, 0, 1, (byte)BlocoCasa.Pedra);  v.Set(0, 0, 1, (byte)BlocoCasa.Pedra);
+            v.Set(-1, 0, -1, (byte)BlocoCasa.PedraBase); v.Set(0, 0, -1, (byte)BlocoCasa.PedraBase);
+            v.Set(-1, 0, 1, (byte)BlocoCasa.PedraBase);  v.Set(0, 0, 1, (byte)BlocoCasa.PedraBase);
             // Frames sit at y = h and h + 3 over x -2..1, with the copper lamp between them at h +
             // 1..h + 2.
             for (int x = -2; x <= 1; x++) for (int z = -1; z <= 1; z++) { v.Set(x, h, z, (byte)BlocoCasa.Viga); v.Set(x, h + 3, z, (byte)BlocoCasa.Viga); }
-            for (int y = h + 1; y <= h + 2; y++) for (int x = -1; x <= 0; x++) for (int z = 0; z <= 0; z++) v.Set(x, y, z, (byte)BlocoCasa.Cobre);
+            for (int y = h + 1; y <= h + 2; y++) for (int x = -1; x <= 0; x++) for (int z = 0; z <= 0; z++) v.Set(x, y, z, (byte)BlocoCasa.Lume);
             return lampiao;
         }
 
@@ -126,7 +126,7 @@ namespace GameSim
             {
                 int r2 = x * x + z * z;
                 if (r2 <= 25 && r2 >= 9)
-                    for (int y = 0; y <= 3; y++) v.Set(x, y, z, (byte)BlocoCasa.Pedra);
+                    for (int y = 0; y <= 3; y++) v.Set(x, y, z, (byte)BlocoCasa.PedraBase);
             }
             // The posts at x = ±5 stand on the ring (25 = 5²) and replace its stone on rows 0..3.
             for (int y = 0; y <= 9; y++) { v.Set(-5, y, 0, (byte)BlocoCasa.Viga); v.Set(5, y, 0, (byte)BlocoCasa.Viga); }
@@ -135,9 +135,9 @@ namespace GameSim
             for (int x = -6; x <= 6; x++)
             {
                 // The thatch steps inward one z per row: z = ±2 at y 11, ±1 at 12 and 0 at 13.
-                v.Set(x, 11, -2, (byte)BlocoCasa.Palha); v.Set(x, 11, 2, (byte)BlocoCasa.Palha);
-                v.Set(x, 12, -1, (byte)BlocoCasa.Palha); v.Set(x, 12, 1, (byte)BlocoCasa.Palha);
-                v.Set(x, 13, 0, (byte)BlocoCasa.Palha);
+                v.Set(x, 11, -2, (byte)BlocoCasa.Telha); v.Set(x, 11, 2, (byte)BlocoCasa.Telha);
+                v.Set(x, 12, -1, (byte)BlocoCasa.Telha); v.Set(x, 12, 1, (byte)BlocoCasa.Telha);
+                v.Set(x, 13, 0, (byte)BlocoCasa.Telha);
             }
             return poco;
         }
@@ -150,7 +150,7 @@ namespace GameSim
             for (int x = -5; x <= 5; x += 10)                   // um par de pernas em cada ponta do assento
                 for (int y = 0; y <= 2; y++) { v.Set(x, y, -1, (byte)BlocoCasa.Viga); v.Set(x, y, 1, (byte)BlocoCasa.Viga); }
             // The seat at y = 3 rests on legs reaching up to y = 2.
-            for (int x = -6; x <= 6; x++) for (int z = -1; z <= 1; z++) v.Set(x, 3, z, (byte)BlocoCasa.Prancha);
+            for (int x = -6; x <= 6; x++) for (int z = -1; z <= 1; z++) v.Set(x, 3, z, (byte)BlocoCasa.Assoalho);
             return prop;
         }
 

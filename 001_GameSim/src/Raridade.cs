@@ -25,7 +25,7 @@ public static class Raridade
                 MateriaEquip m = Materias.Da(sub);
                 // The material value minus one is the grade: value 1 is grade 0, and anything from
                 // 5 up stays at grade 4.
-                return m == MateriaEquip.Nenhuma ? -1 : Math.Clamp((int)m - 1, 0, 4);
+                return m == MateriaEquip.Padrao ? -1 : Math.Clamp((int)m - 1, 0, 4);
             case TipoItem.Recurso:
                 TipoRecurso rec = GrausDeMaterial.Recurso(sub);
                 // A resource without its own ladder is graded as a metal ingot, so a non-metal one

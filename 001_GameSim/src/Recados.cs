@@ -140,7 +140,7 @@ public static class Recados
     static long Xp(int baseXp, int nivel) => (long)(baseXp * (1f + nivel * 0.35f));
 
     /// <summary>Ilha que tem dono — so ela oferece a encomenda da cabeca dele.</summary>
-    public static bool TemChefe(Island ilha) => ilha.Papel is PapelDaIlha.DetonvDaDirecao or PapelDaIlha.ChefeDoWug;
+    public static bool TemChefe(Island ilha) => ilha.Papel is PapelDaIlha.Covil or PapelDaIlha.Secreta;
 
     // === o que cada ponto da ilha pode dar ===
 

@@ -54,7 +54,7 @@ public static class TimaoModelo
             {
                 int bx = (int)MathF.Round(MathF.Cos(dif) * r);
                 int bz = (int)MathF.Round(MathF.Sin(dif) * r);
-                for (int y = -1; y <= 1; y++) v.Set(bx, bz, y, (byte)BlocoCasa.Corrimao);
+                for (int y = -1; y <= 1; y++) v.Set(bx, bz, y, (byte)BlocoCasa.Viga);
             }
         }
         return v;

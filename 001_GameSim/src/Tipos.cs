@@ -2,8 +2,8 @@
  * Declares the shared enumerations for the simulation, covering crafting tabs, mission goals,
  * inventory actions, active and passive skills, biomes, block materials and input buttons. It also
  * covers creature and boss states, factions, island shapes and roles, item subtypes and player
- * requests. The byte-backed block enums start with Ar at 0, which matches the Voxels rule that a
- * zero cell is air.
+ * requests, errands, treasure tiers, clothes, ship upgrades, vocations and cheats. The byte-backed
+ * block enums start with Ar at 0, which matches the Voxels rule that a zero cell is air.
  */
 using System;
 
@@ -249,9 +249,12 @@ public enum MotivoForja : byte
     Ok, SemArma, NaoCasa, Cheia, EspiritoDemais, SemMaterial, ForaDoAlcance, Ocupado,
 }
 
+/// <summary>
+/// Sent as a byte; the swimming states come after the original two so those keep their values.
+/// </summary>
 public enum MovementState
 {
-    Grounded, Airborne,
+    Grounded, Airborne, SurfaceSwimming, UnderwaterSwimming,
 }
 
 public enum Obra : byte
@@ -521,4 +524,138 @@ public enum TipoPlanta
 public enum TipoProp
 {
     Lampiao, Poco, Banco, Caixas, Barril, Mural, MuralDaCarta,
+}
+
+/// <summary>
+/// Saved as a byte with the errands in hand, so a member's value must not change.
+/// </summary>
+public enum TipoRecado : byte
+{
+    Colher, Minerar, Cacar, Abater, Forjar, Chefe,
+}
+
+/// <summary>
+/// The value is the sub of a TipoItem.Recurso at grade 0, below GrausDeMaterial.Passo, and shops,
+/// recipes, drops and forge costs name many subs by number, so every value is explicit. Tronco,
+/// Erva, Seta and Semente are what an island's plantings yield and equal the sub the harvest gives;
+/// CouroForte, CouroRaro, TecidoForte and TecidoRaro name the Couro and Tecido ladders.
+/// </summary>
+public enum TipoRecurso
+{
+    Nenhum = 0,
+    Pedra = 1,
+    Cogumelo = 2,
+    Fibra = 3,
+    Resina = 4,
+    Madeira = 5,
+    Couro = 6,
+    Tabua = 7,
+    LingoteCobre = 8,
+    LingoteFerro = 9,
+    LingoteMitral = 10,
+    NucleoDeTorre = 11,
+    GemaDeFogo = 12,
+    Reliquia = 13,
+    Reliquia2 = 14,
+    Reliquia3 = 15,
+    Reliquia4 = 16,
+    Totem = 17,
+    LingotePrata = 18,
+    LingoteOuro = 19,
+    LingoteFerroFrio = 20,
+    LingoteAdamante = 21,
+    Linho = 22,
+    CouroCru = 23,
+    Tecido = 24,
+    GemaAbissal = 25,
+    JoiaDaTerra = 26,
+    JoiaDaMente = 27,
+    BalaDeCanhao = 28,
+    BalaDeFogo = 29,
+    Metralha = 30,
+    BalaDeCorrente = 31,
+    Perola = 32,
+    Tronco = Madeira,
+    Erva = Fibra,
+    Seta = Cogumelo,
+    Semente = Resina,
+    CouroForte = Couro,
+    CouroRaro = Couro,
+    TecidoForte = Tecido,
+    TecidoRaro = Tecido,
+}
+
+/// <summary>
+/// The value is a bit index in PlayerState.RoupasTem. The three outfits under
+/// Vestuario.RoupasLivres come free and have no name or price of their own.
+/// </summary>
+public enum TipoRoupa : byte
+{
+    Marujo, MarujoB, MarujoC, Linho, Couro, Rubra, Marinho, Negra,
+}
+
+/// <summary>
+/// A ladder from the poorest tier at 0 up; it travels as the sub of a TipoItem.Tesouro.
+/// </summary>
+public enum TipoTesouro : byte
+{
+    Bronze, Prata, Ouro, Joias, Lenda,
+}
+
+/// <summary>
+/// The value is the sub of a TipoItem.Veste below the grade band; Nenhuma at 0 is nothing worn.
+/// </summary>
+public enum TipoVeste
+{
+    Nenhuma,
+    Colete,
+    Casaca,
+    Capa,
+    Faixa,
+    Bandoleira,
+    Listrada,
+    Almirante,
+    Capuz,
+    Cota,
+    Gibao,
+}
+
+/// <summary>
+/// Arrives as the A of a TipoPedido.Trapaca request.
+/// </summary>
+public enum Trapaca : byte
+{
+    Nivel,
+    Curar,
+    Moedas,
+    PontosDeAtributo,
+    PontosDeHabilidade,
+    Item,
+    Teleporte,
+    AfundarNavio,
+    AbrirRombo,
+    Bicho,
+    Esqueleto,
+    Chefe,
+    ItemNoChao,
+    Pericia,
+    TodasAsPericias,
+    Habilidade,
+    ChamarPirata,
+}
+
+/// <summary>
+/// Indexes ShipState.Upgrades, so the values run 0 to Melhorias.Pecas - 1 in this order.
+/// </summary>
+public enum Upgrade : byte
+{
+    Timao, Vela, Ancora, Casco, Barril,
+}
+
+/// <summary>
+/// Sent as a byte; Espadachim at 0 is what an unknown byte reads as.
+/// </summary>
+public enum Vocacao : byte
+{
+    Espadachim, Caçador, Brigão, Conjurador,
 }

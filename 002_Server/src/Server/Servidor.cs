@@ -20,7 +20,7 @@ public static class Servidor
         int moedasDeTreino = -1;     // >= 0 substitui o saldo guardado na entrada
         int worldSeed = 140140;
         float wind = 0f;
-        OceanPreset preset = OceanPreset.Matching;
+        OceanPreset preset = OceanPreset.Normal;
         for (int i = 0; i < args.Length - 1; i++)
             if (args[i] == "--port") port = int.Parse(args[i + 1]);
             else if (args[i] == "--seed") worldSeed = int.Parse(args[i + 1]);
@@ -242,7 +242,7 @@ public static class Servidor
                 string? motivo = null;
                 bool deuCerto = Pedidos.Aplica(world, pedindo, ref pedido, out motivo);
                 SendPacket(peer, 15, NetProtocol.WriteResposta(deuCerto, motivo), DeliveryMethod.ReliableOrdered);
-                if (pedido.Tipo == TipoPedido.PorBau
+                if (pedido.Tipo == TipoPedido.Bau
                     && BausDoMundo.Acha(world, pedido.B).Item1 is Inventario baú)
                 {
                     byte[] aviso = NetProtocol.WriteBau(pedido.B, baú);
@@ -328,7 +328,7 @@ public static class Servidor
                         lastUsed[qid] = used;
                         inputs[qid] = cmdEntrada;        // full Pressed for the step that consumes X
                         inputAcks[qid] = cmdEntrada.Tick;
-                        if (treino && cmdEntrada.WasPressed(Buttons.X))
+                        if (treino && cmdEntrada.WasPressed(Buttons.Use))
                             aRegrava[qid] = aRegrava.GetValueOrDefault(qid) + 1;
                     }
                     else if (lastUsed.TryGetValue(qid, out var repeat)) inputs[qid] = repeat; // repeat last motion when the queue waits
