@@ -315,6 +315,8 @@ namespace GameSim
             spec.HelmZ = -4.5f;
             spec.LadderX = 2.5f;
             spec.LadderZ = 0f;
+            // The anchor piece goes at (-1, -1.5); the hull keeps its hatch clear of it.
+            spec.CapstanX = -1f; spec.CapstanZ = -1.5f;
             var home = new PlantaNavio();
             var hull = ShipHull.Montar(spec);
             // Empty hull blocks are skipped, and so are blocks that fall outside the plan grid.

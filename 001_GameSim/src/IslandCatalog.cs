@@ -20,7 +20,7 @@ public static class IslandCatalog
             if (c.Length >= 4 && !l.StartsWith('#') && int.TryParse(c[0], out int seed))
                 ilhas.Add(new Island(seed,
                     new Vector3(float.Parse(c[1]), 0f, float.Parse(c[2])),
-                    float.Parse(c[3]), PapelDaIlha.Povoada, aneis: 0));
+                    (int)float.Parse(c[3]), PapelDaIlha.Povoada, sementeDoMundo: 0));
         }
         return ilhas;
     }

@@ -287,11 +287,11 @@ public static class NetProtocol
             // always sends it. Skipping it would shift every field after it.
             var on = r.ReadBoolean();
             var ocean = ReadOcean(r);
-            // Restores only when the received weather differs from the local one. Otherwise it
-            // just turns the ocean on, leaving the running state untouched.
+            // Restores only when the received weather differs from the local one (a new world has
+            // none yet). Otherwise it just turns the ocean on, leaving the running state untouched.
             if (on)
             {
-                if (world.OceanWeather.Snapshot != ocean) world.RestoreOcean(in ocean);
+                if (world.OceanWeather?.Snapshot != ocean) world.RestoreOcean(in ocean);
                 else world.EnableOcean();
             }
             else world.DisableOcean();

@@ -325,6 +325,7 @@ public sealed class SimWorld
             ilha.TickPlacas(Tick);
 
         GameSim.Piratas.Tick(this, inputs);
+        Passagens.Tick(this);
 
         // Every day passed is charged, not just one: the amount scales with dia minus
         // UltimoDiaDaVaga.

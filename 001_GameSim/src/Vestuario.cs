@@ -59,9 +59,9 @@ public static class Vestuario
             for (int grau = 0; grau <= 4; grau++)
             {
                 if (p.Mochila.Guarda(TipoItem.Chapeu,
-                        GrausDeMaterial.Sub2(h, grau), 1) > 0) n++;
+                        GrausDeMaterial.Sub2(h, grau), 1) == 0) n++;
                 if (p.Mochila.Guarda(TipoItem.Veste,
-                        GrausDeMaterial.Sub2(v, grau), 1) > 0) n++;
+                        GrausDeMaterial.Sub2(v, grau), 1) == 0) n++;
             }
         }
         return n;

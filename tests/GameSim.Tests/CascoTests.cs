@@ -1,0 +1,177 @@
+using System.Numerics;
+using GameSim;
+
+namespace GameSim.Tests;
+
+public class CascoTests
+{
+    static readonly Dictionary<int, InputCommand> Ninguem = new();
+
+    /// <summary>A chalupa comprada no estaleiro, na água parada (sem oceano o mar fica em 0).</summary>
+    static (SimWorld w, ShipState sh, PlayerState p) NavioComprado()
+    {
+        var w = new SimWorld();
+        var p = w.AddPlayer(1, Vector3.Zero);
+        p.Moedas = Estaleiro.PrecoChalupa;
+        var pt = new Porto { Centro = new Vector3(0f, 2f, 0f), RaizDoca = new Vector3(20f, 1f, 0f) };
+        Assert.True(Estaleiro.Compra(w, p, pt, out _));
+        return (w, w.Ship, p);
+    }
+
+    static void Passa(SimWorld w, ShipState sh, int ticks, IReadOnlyDictionary<int, InputCommand>? inputs)
+    {
+        for (int t = 0; t < ticks; t++) Casco.Tick(w, sh, inputs);
+    }
+
+    [Fact]
+    public void BalaNoCostadoAbreORomboEAguaSobe()
+    {
+        var (w, sh, _) = NavioComprado();
+        int baixo = Array.FindIndex(sh.Spec.Rombos, r => r.Y < 0f && r.Side > 0f);
+        var r = sh.Spec.Rombos[baixo];
+        var fora = sh.Position + Vector3.Transform(new Vector3(sh.HalfWid + 0.5f, r.Y, r.Z), sh.Rot);
+        w.Balls.Add(new Cannonball { Position = fora, Velocity = Vector3.Transform(new Vector3(-40f, 0f, 0f), sh.Rot),
+                                     Alive = true, DeathTick = int.MaxValue, OwnerId = -100 });
+        Gunnery.TickBalls(w);
+
+        Assert.True(sh.Rombos[baixo]);
+        Assert.Contains(w.Sons, s => s.Id == IdSom.RomboAbre);
+        Assert.True(sh.Desgaste > 0f);
+        Passa(w, sh, 60, Ninguem);
+        float umSegundo = sh.Agua;
+        Passa(w, sh, 60, Ninguem);
+        Assert.True(umSegundo > 0f && sh.Agua > umSegundo);
+    }
+
+    [Fact]
+    public void BombaTiraAguaEnquantoSeguraInteragir()
+    {
+        var (w, sh, p) = NavioComprado();
+        Casco.Entra(sh, 20f);
+        float antes = sh.Agua;
+        p.Position = sh.Position + Vector3.Transform(sh.Spec.Bomba, sh.Rot);
+        var segura = new Dictionary<int, InputCommand> { [p.Id] = new InputCommand { Held = Buttons.Interact } };
+
+        Passa(w, sh, 60, segura);
+        Assert.Equal(antes - Casco.VazaoDaBomba / Casco.AreaEfetivaDoPorao(sh), sh.Agua, 3);
+        Assert.True(p.Bombeando > 0.9f);
+
+        float bombeado = sh.Agua;
+        Passa(w, sh, 1, Ninguem);
+        Assert.Equal(bombeado, sh.Agua);
+        Assert.Equal(0f, p.Bombeando);
+    }
+
+    [Fact]
+    public void BaldeEncheNoPoraoETiraAgua()
+    {
+        var (w, sh, p) = NavioComprado();
+        Casco.Entra(sh, 20f);
+        p.Position = sh.Position + Vector3.Transform(sh.Spec.Bomba, sh.Rot);
+
+        Assert.True(Balde.Enche(w, sh, p));
+        Assert.Equal(20f * Balde.FatiaDoPorao, p.BaldeAgua, 3);
+        Assert.Equal(20f - p.BaldeAgua, sh.Agua * Casco.AreaEfetivaDoPorao(sh), 2);
+    }
+
+    [Fact]
+    public void RomboSeguradoNaoAlagaAteSoltar()
+    {
+        var (w, sh, p) = NavioComprado();
+        Assert.True(Casco.FuraOMaisBaixo(sh));
+        int r = Array.IndexOf(sh.Rombos, true);
+        p.Position = Casco.RomboNoMundo(sh, r);
+
+        Assert.True(Pedidos.Aplica(w, p, new PedidoDoMarujo(TipoPedido.RomboSegurar, r)));
+        Passa(w, sh, 60, Ninguem);
+        Assert.Equal(0f, sh.Agua);
+
+        w.ForceTick(w.Tick + Casco.SeguraPor + 1);
+        Passa(w, sh, 1, Ninguem);
+        Assert.Equal(-1, sh.RomboTampado);
+        Assert.True(sh.Agua > 0f);
+    }
+
+    [Fact]
+    public void RomboTapadoParaAAguaSoAoAlcance()
+    {
+        var (w, sh, p) = NavioComprado();
+        Assert.True(Casco.FuraOMaisBaixo(sh));
+        int r = Array.IndexOf(sh.Rombos, true);
+        Passa(w, sh, 60, Ninguem);
+        var tapar = new PedidoDoMarujo(TipoPedido.RomboTapar);
+
+        p.Position = Casco.RomboNoMundo(sh, r) + new Vector3(0f, 5f, 0f);
+        Assert.False(Pedidos.Aplica(w, p, tapar));
+        p.Position = Casco.RomboNoMundo(sh, r);
+        Assert.True(Pedidos.Aplica(w, p, tapar));
+
+        Assert.False(sh.Rombos[r]);
+        float agua = sh.Agua;
+        Passa(w, sh, 60, Ninguem);
+        Assert.Equal(agua, sh.Agua);
+    }
+
+    [Fact]
+    public void PoraoCheioNaufragaESomeONavio()
+    {
+        var (w, sh, p) = NavioComprado();
+        w.TrapacaLiberada = true;
+        Assert.True(Pedidos.Aplica(w, p, new PedidoDoMarujo(TipoPedido.Trapaca, (int)Trapaca.AfundarNavio)));
+
+        Passa(w, sh, 1, Ninguem);
+        Assert.True(sh.Naufragio > 0f);
+        Assert.Equal(0f, Casco.FatorDeEmpuxo(sh));
+        Assert.Equal(sh.DeckY, Casco.Calado(sh), 3);
+        Passa(w, sh, (int)(Casco.TempoDeAfundar * 60f), Ninguem);
+        Assert.Null(w.Ship);
+    }
+
+    [Fact]
+    public void PirataAfundadoPassaAPiratasAfundou()
+    {
+        var w = new SimWorld();
+        var sh = new ShipState(ShipKind.Chalupa) { Pirata = new Tripulacao() };
+        w.Piratas.Add(sh);
+        Casco.Entra(sh, 1e6f);
+
+        Passa(w, sh, (int)(Casco.TempoDeAfundar * 60f) + 1, null);
+        Assert.DoesNotContain(sh, w.Piratas);
+        Assert.Contains(w.NoChao, it => it.Tipo == TipoItem.Tesouro);
+    }
+
+    [Fact]
+    public void GolpeGastaOCascoMesmoSemRomboEOEstaleiroCobraOReparo()
+    {
+        var (w, sh, p) = NavioComprado();
+        while (Casco.FuraOMaisBaixo(sh)) { }
+        sh.Upgrades[(int)Upgrade.Casco] = 3;
+
+        Assert.False(Casco.Fura(sh, sh.Position));
+        Assert.Equal(0.5f * Casco.BlocosPorGolpe / sh.Spec.VidaMax, sh.Desgaste, 5);
+        int preco = Casco.PrecoDoReparo(sh);
+        p.Moedas = 100;
+        Assert.True(Estaleiro.Repara(w, p, out _));
+        Assert.Equal(100 - preco, p.Moedas);
+        Assert.Equal(0f, sh.Desgaste);
+    }
+
+    [Fact]
+    public void SoNoPortoOMarujoGuardaARaizDaDoca()
+    {
+        const int semente = 140140;
+        Mundo.Aplica(FormaDoMundo.DoSimConfig());
+        var f = Arquipelago.FichaDoBerco(semente);
+        var il = new Island(f.Semente, f.Centro, f.Raio, f.Papel, semente);
+        var w = new SimWorld { SementeDoMundo = semente };
+        w.Islands.Add(il);
+        var p = w.AddPlayer(1, il.Center + new Vector3(5000f, 0f, 0f));
+
+        Casco.LembraOPorto(w, p);
+        Assert.False(p.TemUltimoPorto);
+        p.Position = il.Porto!.Centro;
+        Casco.LembraOPorto(w, p);
+        Assert.True(p.TemUltimoPorto);
+        Assert.Equal(il.Porto.RaizDoca, p.UltimoPorto);
+    }
+}

@@ -1,0 +1,137 @@
+using System.Numerics;
+using GameSim;
+
+namespace GameSim.Tests;
+
+/// <summary>O berço montado como o servidor monta: ficha, ilha, Combate.Semear e Fauna.Semear.</summary>
+public sealed class BercoMontado
+{
+    public const int SementeDoMundo = 12345;
+    public readonly SimWorld W = new() { SementeDoMundo = SementeDoMundo };
+    public readonly FichaDeIlha Ficha;
+    public readonly Island Berco;
+
+    public BercoMontado()
+    {
+        Mundo.Aplica(FormaDoMundo.DoSimConfig());
+        Ficha = Arquipelago.FichaDoBerco(SementeDoMundo);
+        Berco = new Island(Ficha.Semente, Ficha.Centro, Ficha.Raio, Ficha.Papel, SementeDoMundo);
+        W.Islands.Add(Berco);
+        Combate.Semear(W, Berco);
+        Fauna.Semear(W, Berco);
+    }
+}
+
+public class IslandTests : IClassFixture<BercoMontado>
+{
+    readonly BercoMontado _m;
+    public IslandTests(BercoMontado m) => _m = m;
+
+    [Fact]
+    public void ChaoNaTerraAguaNaBordaENadaForaDaGrade()
+    {
+        var il = _m.Berco;
+        var praca = il.Porto!.Centro;
+        Assert.True(il.SoloAt(praca.X, praca.Z) > SimWorld.LimiteDoTerreno);
+        // O canto da grade é mar; um passo além da grade não é ilha.
+        var canto = il.CellWorld(0, 0);
+        Assert.True(il.SoloAt(canto.X, canto.Z) < 0f);
+        Assert.Equal(float.MinValue, il.SoloAt(canto.X - 1f, canto.Z));
+        Assert.Equal(float.MinValue, il.HeightAt(canto.X - 1f, canto.Z));
+        Assert.False(il.SolidoEm(canto.X - 1f, -20f, canto.Z));
+    }
+
+    [Fact]
+    public void OBercoTemPortoComPracaCalcadaENascedouro()
+    {
+        var il = _m.Berco;
+        var porto = Assert.IsType<Porto>(il.Porto);
+        var (cx, cz) = il.ToCell(porto.Centro.X, porto.Centro.Z);
+        Assert.Equal(porto.NivelPlato, il.TopBlock(cx, cz));
+        Assert.Equal(Bloco.Calcada, il.GetBlock(cx, porto.NivelPlato, cz));
+        // O ponto de nascer do servidor: 2 m ao lado do centro, no chão da praça.
+        Assert.Equal(porto.Centro.Y, il.HeightAt(porto.Centro.X + 2f, porto.Centro.Z + 2f));
+    }
+
+    [Fact]
+    public void AsArvoresNascemNoChaoEBarramOCaminho()
+    {
+        var il = _m.Berco;
+        var arvore = il.Plantios.First(p => p.EhArvore);
+        Assert.Equal(il.HeightAt(arvore.Pos.X, arvore.Pos.Z), arvore.Pos.Y);
+        var caixas = new List<Aabb>();
+        il.SolidosVegPerto(arvore.Pos.X, arvore.Pos.Z, caixas, arvore.Pos.Y, arvore.Pos.Y + 1f);
+        Assert.Contains(caixas, c => c.OverlapsCircleXZ(arvore.Pos, 0.3f));
+        Assert.False(Combate.CabeUmCorpo(_m.W, arvore.Pos));
+    }
+
+    [Fact]
+    public void ACavernaTemBocaCavadaEChaoComTeto()
+    {
+        var il = _m.Berco;
+        Assert.NotEmpty(il.Bocas);
+        Assert.All(il.Bocas, b => Assert.True(il.Escavada(b.X, b.Z)));
+        var chao = il.ChaoCaverna[0];
+        Assert.True(il.RochaAcima(chao.X, chao.Z, chao.Y + 2f));
+        Assert.True(il.SolidoEm(chao.X, chao.Y - 0.25f, chao.Z));
+        Assert.False(il.SolidoEm(chao.X, chao.Y + 0.25f, chao.Z));
+    }
+
+    [Fact]
+    public void AColheitaSaiVoltaNaIlhaRefeitaERebrota()
+    {
+        var w = _m.W;
+        var il = _m.Berco;
+        var pedra = il.Plantios.First(p => !p.EhArvore && p.Planta == TipoPlanta.Pedra && p.Minerio == Minerio.Nenhum);
+        var marujo = w.AddPlayer(77, pedra.Pos);
+        try
+        {
+            Assert.True(Colheita.Colhe(w, il, marujo, pedra.Pos));
+            int volta = w.Tick + Island.RebrotaTicks;
+            Assert.DoesNotContain(il.Plantios, p => p.Pos == pedra.Pos);
+            Assert.Contains((pedra.Pos, volta), il.Colhidos);
+
+            // A ilha sai (o livro anota) e é refeita: o colhido segue fora até a volta.
+            w.Livro.Anota(il, w.Esqueletos);
+            var f = _m.Ficha;
+            var refeita = new Island(f.Semente, f.Centro, f.Raio, f.Papel, BercoMontado.SementeDoMundo);
+            Assert.Contains(refeita.Plantios, p => p.Pos == pedra.Pos);
+            w.Livro.Aplica(refeita, new List<Esqueleto>(), w.Tick);
+            Assert.DoesNotContain(refeita.Plantios, p => p.Pos == pedra.Pos);
+            refeita.TickPlacas(volta - 1);
+            Assert.DoesNotContain(refeita.Plantios, p => p.Pos == pedra.Pos);
+            refeita.TickPlacas(volta);
+            Assert.Contains(refeita.Plantios, p => p.Pos == pedra.Pos);
+            Assert.Empty(refeita.Colhidos);
+            Assert.Equal(0, refeita.RestauraColhidos(new List<(Vector3, int)> { (new Vector3(1e6f, 0f, 0f), volta) }));
+        }
+        finally
+        {
+            il.TickPlacas(int.MaxValue);
+            w.RemovePlayer(77);
+        }
+    }
+
+    [Fact]
+    public void APlacaDaIlhotaErgueAPonteEElaCaiNoTempo()
+    {
+        var il = new Island(11, new Vector3(3000f, 0f, 0f), Arquipelago.RaioIlhota, PapelDaIlha.Ilhota, 0);
+        var placa = Assert.Single(il.Placas);
+        Assert.Contains(il.NpcsSoltos, n => n.Papel == Papel.Naufrago);
+        var pe = il.CellWorld(placa.Ix, placa.Iz) with { Y = (placa.Iy + 1) * VoxelGrid.CellSize };
+        Assert.Equal(0, il.PlacaPerto(pe));
+        Assert.Equal(-1, il.PlacaPerto(pe + new Vector3(0f, 5f, 0f)));
+
+        var (px, py, pz) = placa.Ponte[^1];
+        Assert.False(il.SolidBlock(px, pz, py));
+        Assert.True(il.AtivaPlaca(0, 100));
+        Assert.True(il.SolidBlock(px, pz, py));
+        Assert.Equal(py, il.TopBlock(px, pz));
+        il.TickPlacas(100 + PlacaDaTorre.DuracaoTicks - 1);
+        Assert.True(il.SolidBlock(px, pz, py));
+        il.TickPlacas(100 + PlacaDaTorre.DuracaoTicks);
+        Assert.False(il.SolidBlock(px, pz, py));
+        Assert.True(il.TopBlock(px, pz) < py);
+        Assert.Equal(-1, placa.AtivaAte);
+    }
+}
