@@ -87,6 +87,7 @@ public static class SimConfig
             ["PlayerRadius"] = PlayerRadius,
             ["PlayerHeight"] = PlayerHeight,
             ["MatCobre"] = MatCobre,
+            ["MatFerro"] = MatFerro,
             ["MatFerroFrio"] = MatFerroFrio,
             ["MatMitral"] = MatMitral,
             ["MatAdamante"] = MatAdamante,
