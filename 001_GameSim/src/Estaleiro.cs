@@ -133,7 +133,7 @@ public static class Estaleiro
         if (navio == null) return true;
         // The checks run in this order, so the first occupied kind decides the message.
         if (navio.Bancadas.Count > 0) { porque = "TIRE AS ESTACOES DO CONVES ANTES DE TROCAR"; return false; }
-        if (navio.Mesas.Count > 0) { porque = "TIRE A MESA DE CARTAS ANTES DE TROCAR"; return false; }
+        if (navio.Mesas.Exists(m => !m.Fixa)) { porque = "TIRE A MESA DE CARTAS ANTES DE TROCAR"; return false; }
         if (navio.Baus.Count > 0) { porque = "TIRE OS BAUS DO CONVES ANTES DE TROCAR"; return false; }
         return true;
     }

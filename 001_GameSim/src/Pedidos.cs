@@ -149,7 +149,7 @@ public static class Pedidos
                 // Only the low byte of A picks the action.
                 switch ((Arrumo)(byte)pd.A)
                 {
-                    case Arrumo.EquipaSlot:       return Equipamento.EquipaSlot(p, pd.B);       // clique na mochila
+                    case Arrumo.EquipaSlot:       return Equipamento.EquipaSlot(p, pd.B) || Carga.PegaDoSlot(p, pd.B);   // clique na mochila: veste, ou levanta o pesado
                     case Arrumo.Desequipa:        return EhItem(pd.B) && Equipamento.Desequipa(p, (TipoItem)(byte)pd.B);
                     case Arrumo.Troca:            return EhItem(pd.B) && Equipamento.Troca(p, (TipoItem)(byte)pd.B, (int)pd.Onde.X);
                     case Arrumo.TrocaFerramenta:  return Equipamento.TrocaFerramenta(p, pd.B, (int)pd.Onde.X);
@@ -473,7 +473,7 @@ public static class Pedidos
             }
 
             case TipoPedido.Comer:
-                // A = slot da mochila.
+                // A = o tipo da comida (TipoComida).
                 return Comidas.Come(p, pd.A, out porque);
 
             case TipoPedido.EntradaPagar:
