@@ -36,6 +36,10 @@ public static class Movement
     /// <summary>Furniture farther than this from the player (metres) is not tested.</summary>
     private const float AlcanceDosMoveis = 3f;
 
+    /// <summary>
+    /// One tick of the player's own motion. The ladder is Sailing's, the roll's start Combate's,
+    /// a swimmer's State and SupportY OceanSwimming's; the rest of the body's state is set here.
+    /// </summary>
     public static void Step(SimWorld w, PlayerState p, in InputCommand cmd)
     {
         float dt = SimConfig.Dt;
@@ -53,11 +57,12 @@ public static class Movement
         bool rolando = p.RollTime > 0f;
 
         // Climbing holds while Jump is held and the stick points into the wall touched last tick.
-        // It starts only once a jump has slowed to the climb speed, so the jump lifts first.
+        // It starts in the air, once a jump has slowed to the climb speed, so the jump lifts first.
         var parede = new Vector2(-p.WallNormal.X, -p.WallNormal.Z);
         bool agarra = !p.OnLadder && !p.Swimming && !atordoado && !rolando && p.TouchingWall
             && cmd.IsHeld(Buttons.Jump) && Vector2.Dot(quer, parede) > MiraNaParede && p.Stamina > 0f;
-        p.Climbing = agarra && (p.Climbing || p.Velocity.Y <= SimConfig.ClimbSpeed);
+        p.Climbing = agarra && (p.Climbing
+            || p.State != MovementState.Grounded && p.Velocity.Y <= SimConfig.ClimbSpeed);
 
         // Sprint and climb drain stamina. It comes back only when neither runs, nothing spent it
         // lately and Sprint is not being asked for, so an empty sprint does not flicker on again.
@@ -85,7 +90,8 @@ public static class Movement
             p.Velocity = new Vector3(parede.X * Encosto, SimConfig.ClimbSpeed, parede.Y * Encosto);
         else if (!p.Swimming && p.InvestidaTempo <= 0f)
         {
-            float vel = (p.SprintActive ? SimConfig.SprintSpeed : SimConfig.RunSpeed) * Habilidades.MultVelocidade(p);
+            float vel = (p.SprintActive ? SimConfig.SprintSpeed : SimConfig.RunSpeed)
+                      * Habilidades.MultVelocidade(p);
             float acel = (p.State == MovementState.Grounded ? SimConfig.GroundAccel : SimConfig.AirAccel) * dt;
             var agora = new Vector2(p.Velocity.X, p.Velocity.Z);
             var falta = quer * vel - agora;
@@ -121,10 +127,11 @@ public static class Movement
         {
             // Stepping up while climbing is the climb-over onto the ledge.
             p.Climbing = false;
-            if (subiu) { p.MantleTime = DuracaoDaBorda; p.Velocity = Vector3.Zero; pousou = true; }
+            if (subiu) { p.MantleTime = DuracaoDaBorda; p.Velocity = Vector3.Zero; }
         }
-        // Walking off a step keeps the feet on the ground below, within StepDownHeight.
-        if (!pousou && p.State == MovementState.Grounded && !pulou && p.Velocity.Y <= 0f)
+        // Walking off a step keeps the feet on the ground below, within StepDownHeight; the same
+        // sets a climber down on the ledge it stepped onto.
+        if (!pousou && (p.State == MovementState.Grounded || subiu) && !pulou && p.Velocity.Y <= 0f)
         {
             float antes = p.Position.Y;
             pousou = Move(w, p, new Vector3(0f, -SimConfig.StepDownHeight, 0f), false, out _);
@@ -158,7 +165,8 @@ public static class Movement
             if (Vector3.DistanceSquared(m.Pos, p.Position) < AlcanceDosMoveis * AlcanceDosMoveis)
                 (moveis ??= new()).AddRange(m.Solidos());
 
-        int n = Math.Max(1, (int)MathF.Ceiling(MathF.Max(MathF.Max(MathF.Abs(d.X), MathF.Abs(d.Z)), MathF.Abs(d.Y)) / PassoMax));
+        float maior = MathF.Max(MathF.Max(MathF.Abs(d.X), MathF.Abs(d.Z)), MathF.Abs(d.Y));
+        int n = Math.Max(1, (int)MathF.Ceiling(maior / PassoMax));
         d /= n;
         bool pousou = false;
         for (int i = 0; i < n; i++)
@@ -229,8 +237,9 @@ public static class Movement
             p.Velocity.Y = 0f;
             return false;
         }
+        // The top of the cell the feet would enter; CabeDePe lets them sink 0.01 into it first.
         float topo = (MathF.Floor(alvo / VoxelGrid.CellSize) + 1f) * VoxelGrid.CellSize;
-        if (topo <= y && Combate.CabeUmCorpo(w, p.Position with { Y = topo })) p.Position.Y = topo;
+        if (Combate.CabeUmCorpo(w, p.Position with { Y = topo })) p.Position.Y = topo;
         p.Velocity.Y = 0f;
         return true;
     }
@@ -256,7 +265,8 @@ public static class Movement
             if (s.Max.Y <= p.Position.Y + SimConfig.StepUpHeight)
             {
                 var c = p.Position;
-                if (c.X >= s.Min.X - margem && c.X <= s.Max.X + margem && c.Z >= s.Min.Z - margem && c.Z <= s.Max.Z + margem)
+                if (c.X >= s.Min.X - margem && c.X <= s.Max.X + margem
+                    && c.Z >= s.Min.Z - margem && c.Z <= s.Max.Z + margem)
                     apoio = MathF.Max(apoio, s.Max.Y);
             }
             else if (s.ResolveCircle(ref p.Position, raio, SimConfig.PlayerHeight, out var normal))
