@@ -119,6 +119,7 @@ public static class Servidor
             if (antigo != null)
             {
                 antigo.Aplica(world);
+                world.Livro.Aplica(berco, world.Esqueletos, world.Tick);
                 ShipState? casco = world.Ship;
                 Console.WriteLine(casco != null
                     ? $"livro: {casco.Spec.Nome} na agua em ({casco.Position.X:0}, {casco.Position.Z:0}), " +
@@ -210,14 +211,14 @@ public static class Servidor
                 assign.Put((byte)0);
                 assign.Put(playerId);
                 peer.Send(assign, DeliveryMethod.ReliableOrdered);
-                // a ficha sai logo depois da atribuição: save e moedas não esperam o primeiro autosave
-                SendPacket(peer, 10, NetProtocol.WriteFicha(FichaDoMarujo.De(p)), DeliveryMethod.ReliableOrdered);
                 p.Nome = pi.Username;
                 if (treino && moedasDeTreino >= 0)
                 {
                     p.Moedas = moedasDeTreino;
                     Console.WriteLine($"  [treino] {pi.Username} entra com {moedasDeTreino} moedas");
                 }
+                // a ficha sai logo depois da atribuição: save e moedas não esperam o primeiro autosave
+                SendPacket(peer, 10, NetProtocol.WriteFicha(FichaDoMarujo.De(p)), DeliveryMethod.ReliableOrdered);
                 nomesPorId[playerId] = pi.Username;
                 BroadcastNames();    // todo mundo sabe o nome de todo mundo
                 Console.WriteLine($"+ {pi.Username} (conta {nowAccountId}, jogador {playerId})");
