@@ -32,8 +32,6 @@ public static class Casco
     public const int ReparoCompleto = 200;
     /// <summary>Alcance da mão num rombo, m (o mesmo de Pedidos).</summary>
     public const float AlcanceDoRombo = 2.2f;
-    /// <summary>Além do raio urbano, o que ainda conta como estar no porto, m.</summary>
-    public const float PertoDoPorto = 40f;
 
     /// <summary>
     /// Um tick do casco: entra água pelos rombos abertos abaixo do mar (menos o que alguém segura),
@@ -94,17 +92,9 @@ public static class Casco
     /// <summary>Num porto, o jogador guarda a raiz da doca: é para lá que volta sem navio.</summary>
     public static void LembraOPorto(SimWorld w, PlayerState p)
     {
-        foreach (var il in w.Islands)
-        {
-            var pt = il.Porto;
-            if (pt == null) continue;
-            float dx = pt.Centro.X - p.Position.X, dz = pt.Centro.Z - p.Position.Z;
-            float lim = pt.RaioUrbano + PertoDoPorto;
-            if (dx * dx + dz * dz > lim * lim) continue;
-            p.UltimoPorto = pt.RaizDoca;
-            p.TemUltimoPorto = true;
-            return;
-        }
+        if (Pedidos.IlhaDoPortoPerto(w, p)?.Porto is not Porto pt) return;
+        p.UltimoPorto = pt.RaizDoca;
+        p.TemUltimoPorto = true;
     }
 
     /// <summary>

@@ -511,7 +511,7 @@ public static class Pedidos
     }
 
     /// <summary>A ilha do porto em que o jogador esta — null se nenhuma.</summary>
-    static Island? IlhaDoPortoPerto(SimWorld w, PlayerState p)
+    internal static Island? IlhaDoPortoPerto(SimWorld w, PlayerState p)
     {
         foreach (var il in w.Islands)
         {
