@@ -37,6 +37,12 @@ public static class Movement
     private const float AlcanceDosMoveis = 3f;
 
     /// <summary>
+    /// How far above a body caught inside the ground the first height where it fits is looked
+    /// for, in metres: from the server's world floor (GroundY, −1000) past any island top.
+    /// </summary>
+    private const float SaidaDoChao = 1200f;
+
+    /// <summary>
     /// One tick of the player's own motion. The ladder is Sailing's, the roll's start Combate's,
     /// a swimmer's State and SupportY OceanSwimming's; the rest of the body's state is set here.
     /// </summary>
@@ -157,9 +163,9 @@ public static class Movement
     private static bool Move(SimWorld w, PlayerState p, Vector3 d, bool subir, out bool subiu)
     {
         subiu = false;
-        // A body already inside a block first tries to rise out of it; one that cannot moves
-        // freely until it is out.
-        bool preso = !Combate.CabeUmCorpo(w, p.Position) && !Sobe(w, p, p.Position);
+        // A body already inside a block comes out on top of it, at the first height above where
+        // it fits; one that fits nowhere above moves freely until it is out.
+        bool preso = !Combate.CabeUmCorpo(w, p.Position) && !Sobe(w, p, p.Position, SaidaDoChao);
         List<Aabb>? moveis = null;
         foreach (var m in w.Moveis)
             if (Vector3.DistanceSquared(m.Pos, p.Position) < AlcanceDosMoveis * AlcanceDosMoveis)
@@ -188,7 +194,7 @@ public static class Movement
         if (d.X == 0f && d.Z == 0f) return false;
         var alvo = p.Position + d;
         if (preso || Combate.CabeUmCorpo(w, alvo)) { p.Position = alvo; return false; }
-        if (subir && Sobe(w, p, alvo)) return true;
+        if (subir && Sobe(w, p, alvo, SimConfig.StepUpHeight)) return true;
         p.TouchingWall = true;
         p.WallNormal = -Vector3.Normalize(d);
         if (d.X != 0f) p.Velocity.X = 0f; else p.Velocity.Z = 0f;
@@ -196,14 +202,14 @@ public static class Movement
     }
 
     /// <summary>
-    /// Puts the body at <paramref name="onde"/> raised to the lowest cell top, up to StepUpHeight
-    /// above the feet, where it fits. False when none does.
+    /// Puts the body at <paramref name="onde"/> raised to the lowest cell top, up to
+    /// <paramref name="subida"/> above the feet, where it fits. False when none does.
     /// </summary>
-    private static bool Sobe(SimWorld w, PlayerState p, Vector3 onde)
+    private static bool Sobe(SimWorld w, PlayerState p, Vector3 onde, float subida)
     {
         float c = VoxelGrid.CellSize;
         for (float topo = (MathF.Floor(p.Position.Y / c + 0.02f) + 1f) * c;
-             topo <= p.Position.Y + SimConfig.StepUpHeight; topo += c)
+             topo <= p.Position.Y + subida; topo += c)
         {
             if (!Combate.CabeUmCorpo(w, onde with { Y = topo })) continue;
             p.Position = onde with { Y = topo };

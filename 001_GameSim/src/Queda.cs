@@ -253,6 +253,8 @@ public static class Queda
             {
                 it.NoNavio = false;     // o navio foi embora: volta a ser item de terra
 
+                // An item inside an island's ground comes out on top of it, in the first empty cell.
+                while (w.SolidoEm(it.Pos)) it.Pos.Y += VoxelGrid.CellSize;
                 // O chão é o mais alto perto do item; na água, um pouco acima do nível do mar.
                 float chao = Combate.ChaoPerto(w, it.Pos, out _, 10f);
                 // float.MinValue means nothing was found nearby; the world's GroundY is used

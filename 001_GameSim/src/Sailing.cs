@@ -263,7 +263,7 @@ public static class Sailing
             if (cmd.WasPressed(Buttons.Interact))
             {
                 ship.AnchorRaising = ship.Anchor >= 0.5f;
-                ship.AnchorDe = ship.AnchorRaising ? 1f : 0f;
+                ship.AnchorDe = ship.AnchorRaising ? 0f : 1f;
             }
             // Only the first qualifying player works the capstan.
             crew = true;

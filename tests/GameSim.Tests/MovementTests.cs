@@ -133,6 +133,19 @@ public class MovementTests
     }
 
     [Fact]
+    public void QuemFicaDentroDoChaoSaiEmCimaDele()
+    {
+        // The island is built around a player who stood on the water there, as Residencia brings it.
+        var w = NovoMundo(comIlha: false);
+        var (chao, _) = Faixa(3, h => h[0] > 3f && Plano(h, 0, 3, h[0]));
+        var p = w.AddPlayer(1, chao with { Y = 0.1f });
+        w.Islands.Add(Berco.Value);
+        Passos(w, 20, default);
+        Assert.Equal(MovementState.Grounded, p.State);
+        Assert.Equal(chao, p.Position);
+    }
+
+    [Fact]
     public void ParedeDeDoisBlocosParaOCorpo()
     {
         var (inicio, dir) = Faixa(7, h => h[0] > 1f && Plano(h, 0, 6, h[0]) && h[6] >= h[0] + 1f);

@@ -69,6 +69,26 @@ public class PassoIlhasTests
     }
 
     [Fact]
+    public void ItemDoLivroNumaIlhaLongeFicaNoChaoQuandoElaNasce()
+    {
+        var w = MundoDeTeste.Servidor();
+        var fichas = new List<FichaDeIlha>();
+        Arquipelago.EmVolta(MundoDeTeste.Semente, Mundo.Berco, 4000f, fichas);
+        var f = fichas.Where(x => x.Papel == PapelDaIlha.Selvagem).MinBy(x => Vector3.Distance(x.Centro, Mundo.Berco));
+        // the prize lay on that island's ground when the book was saved
+        var onde = f.Centro + new Vector3(f.Raio * 0.2f, 0f, 0f);
+        onde.Y = new Island(f.Semente, f.Centro, f.Raio, f.Papel, MundoDeTeste.Semente).HeightAt(onde.X, onde.Z) + 0.06f;
+        new RegistroDoMar { NoChaoDoMundo = [[(double)TipoItem.Tesouro, (int)TipoTesouro.Ouro, 1, onde.X, onde.Y, onde.Z, 0, 0, 1e6]] }.Aplica(w);
+        var premio = Assert.Single(w.NoChao);
+
+        var p = MundoDeTeste.Marujo(w);
+        p.Position = f.Centro;
+        Reside(w, Residencia(w), p, () => w.Islands.Exists(il => il.Seed == f.Semente));
+        for (int t = 0; t < 60; t++) w.Step(Ninguem);
+        Assert.Equal(onde, premio.Pos);
+    }
+
+    [Fact]
     public void ColhidoRebrotaNoTickMarcado()
     {
         var w = MundoDeTeste.Servidor(MundoDeTeste.NovoBerco());

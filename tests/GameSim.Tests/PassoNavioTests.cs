@@ -76,6 +76,27 @@ public class PassoNavioTests
     }
 
     [Fact]
+    public void AncoraSoltaNoMolineteSegueAteOFimMandado()
+    {
+        var (w, sh, p) = ComNavio();
+        sh.Anchor = 0f;
+        foreach (float fim in new[] { 1f, 0f })
+        {
+            // a press at the capstan, held till the anchor is halfway, then let go
+            p.Position = sh.CapstanWorld + new Vector3(0f, 0.1f, 0f);
+            var cmd = Aperta(Buttons.Interact);
+            for (int t = 0; t < 60 * 60 && MathF.Abs(sh.Anchor - fim) > 0.5f; t++)
+            {
+                Passos(w, 1, p, cmd);
+                cmd.Pressed = Buttons.None;
+            }
+            Assert.InRange(sh.Anchor, 0.4f, 0.6f);
+            Passos(w, 60 * 60);
+            Assert.Equal(fim, sh.Anchor, 2);
+        }
+    }
+
+    [Fact]
     public void ProaContraAIlhaParaNaCosta()
     {
         var (w, sh, _) = ComNavio();
@@ -199,5 +220,8 @@ public class PassoNavioTests
         Assert.False(p.Seguro);
         Assert.False(tesouro.NoNavio);
         Assert.True(Vector2.Distance(new(tesouro.Pos.X, tesouro.Pos.Z), new(p.SeguroPorto.X, p.SeguroPorto.Z)) < 0.1f);
+        // it settles on the quay, where it can be picked up
+        Passos(w, 60);
+        Assert.Equal(w.TerrainAt(tesouro.Pos.X, tesouro.Pos.Z) + 0.06f, tesouro.Pos.Y, 3);
     }
 }
