@@ -1,11 +1,15 @@
-using System;
-using System.Collections.Generic;
+/*
+ * Treasure-map voyages: the offers, rebuilt from the world seed and the place; the dig marks on the
+ * islands around; the treasure dug up and carried to a port; and the entry fee each faction charges.
+ */
 using System.Numerics;
 
 namespace GameSim;
 
-// As viagens do mapa do tesouro: ofertas montadas de novo pela semente e pelo lugar, covas nas ilhas
-// em volta, o tesouro cavado e carregado até um porto, e a entrada que cada facção cobra.
+/// <summary>
+/// As viagens do mapa do tesouro: ofertas montadas de novo pela semente e pelo lugar, covas nas ilhas
+/// em volta, o tesouro cavado e carregado até um porto, e a entrada que cada facção cobra.
+/// </summary>
 public static class Viagens
 {
     /// <summary>Ofertas em cada cela de 400 m.</summary>

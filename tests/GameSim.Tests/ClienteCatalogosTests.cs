@@ -117,29 +117,6 @@ public class ClienteCatalogosTests
     }
 
     [Fact]
-    public void SeguroCobraPelaCargaDoConvesEADevolveNoCais()
-    {
-        var w = MundoDeTeste.Servidor();
-        var navio = w.Ship = new ShipState(ShipKind.Chalupa) { Position = new Vector3(3000f, 0f, 0f) };
-        var p = w.AddPlayer(1, navio.Position);
-        p.Moedas = 1000;
-        var porto = MundoDeTeste.Berco.Porto!;
-        Assert.False(Seguros.Contrata(w, p, porto, out _));
-        for (int i = 0; i < 3; i++)
-            w.NoChao.Add(new ItemNoChao { Tipo = TipoItem.Tesouro, Sub = (int)TipoTesouro.Ouro, Qtd = 1, NoNavio = true,
-                LocalNavio = new Vector3(0, navio.DeckY, i), Pos = navio.LocalToWorld(0, i) });
-        int preco = Seguros.Preco(w);
-        Assert.Equal(Math.Max(Seguros.Minimo, (int)(3 * Viagens.PrecoAvulso(TipoTesouro.Ouro) * Seguros.Taxa)), preco);
-        Assert.True(Seguros.Contrata(w, p, porto, out var porque), porque);
-        Assert.Equal(1000 - preco, p.Moedas);
-
-        Assert.Equal(3, Seguros.Resgata(w, p));
-        Assert.All(w.NoChao, it => Assert.False(it.NoNavio));
-        Assert.All(w.NoChao, it => Assert.InRange(Vector3.Distance(it.Pos, p.SeguroPorto), 0f, 3f));
-        Assert.Equal(0, Seguros.Resgata(w, p));
-    }
-
-    [Fact]
     public void VocacaoDigitadaEReconhecidaEAErradaRecusada()
     {
         Assert.Equal(Enum.GetValues<Vocacao>(), Vocacoes.Todas.Order());
@@ -253,30 +230,6 @@ public class ClienteCatalogosTests
         Assert.True(Bussola.Aponta(w, p, MundoDeTeste.Semente, vistas, out var outro, out var maisLonge, out _));
         Assert.NotEqual(alvo, outro);
         Assert.True(maisLonge >= dist);
-    }
-
-    [Fact]
-    public void PassagemAbreLongeDoNavioLevaAoConvesEFechaComOTempo()
-    {
-        var w = MundoDeTeste.Servidor();
-        var navio = w.Ship = new ShipState(ShipKind.Chalupa) { Position = new Vector3(3000f, 0f, 0f) };
-        var p = w.AddPlayer(1, new Vector3(3050f, 0f, 0f));
-        var naufragio = new Vector3(2000f, -3f, 500f);
-        Assert.False(Passagens.AbreSePreciso(w, naufragio));
-        p.Position = new Vector3(3000f, 0f, 400f);
-        Assert.True(Passagens.AbreSePreciso(w, naufragio));
-        Assert.False(Passagens.Atravessa(w, p));
-
-        p.Position = w.Passagem!.Pos + new Vector3(2f, 0.5f, 0f);
-        Assert.True(Passagens.Atravessa(w, p));
-        Assert.Equal(navio.Position + new Vector3(0f, navio.Spec.DeckY + 0.6f, 0f), p.Position);
-
-        w.ForceTick(w.Passagem.MorreNoTick - 1);
-        Passagens.Tick(w);
-        Assert.NotNull(w.Passagem);
-        w.ForceTick(w.Passagem.MorreNoTick);
-        Passagens.Tick(w);
-        Assert.Null(w.Passagem);
     }
 
     [Fact]

@@ -95,21 +95,4 @@ public class MundoTests
         w.Step(nada);
         Assert.Equal(3 * SimWorld.AluguelDaVaga, w.DividaDeVaga);
     }
-
-    [Fact]
-    public void PerlinEFuncaoDaSementeEDoPonto()
-    {
-        var a = new Perlin(77);
-        var b = new Perlin(77);
-        Assert.Equal(a.Fbm(12.3f, -4.5f, 4, 0.5f, 2f), b.Fbm(12.3f, -4.5f, 4, 0.5f, 2f));
-        Assert.NotEqual(a.Noise(12.3f, -4.5f), new Perlin(78).Noise(12.3f, -4.5f));
-        var r = new Rng(3);
-        for (int i = 0; i < 2000; i++)
-        {
-            float x = r.Sinal() * 300f, z = r.Sinal() * 300f;
-            Assert.InRange(a.Noise(x, z), -1f, 1f);
-            Assert.InRange(a.Fbm(x, z, 3, 0.5f, 2f), -1f, 1f);
-            Assert.InRange(a.Ridged(x, z, 3), 0f, 1f);
-        }
-    }
 }

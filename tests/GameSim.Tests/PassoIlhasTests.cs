@@ -4,7 +4,7 @@ using GameSim;
 namespace GameSim.Tests;
 
 /// <summary>
-/// The islands around the players (JOBS.md TK-Residencia, TK-Livro, TK-Plates, TK-Raids): loaded near a focus and dropped far away with their memory, harvests regrowing, and
+/// The islands around the players (JOBS.md TK-Residencia, TK-Livro, TK-Raids): loaded near a focus and dropped far away with their memory, harvests regrowing, and
 /// camp raids in waves until the camp is cleared for good.
 /// </summary>
 public class PassoIlhasTests
@@ -103,26 +103,6 @@ public class PassoIlhasTests
         w.Step(Ninguem);
         Assert.Empty(il.Colhidos);
         Assert.Contains(il.Plantios, pl => pl.Pos == planta);
-    }
-
-    [Fact]
-    public void PonteDaPlacaCaiQuandoOTempoAcaba()
-    {
-        var fichas = new List<FichaDeIlha>();
-        Mundo.Aplica(FormaDoMundo.DoSimConfig());
-        Arquipelago.EmVolta(MundoDeTeste.Semente, Mundo.Berco, 4000f, fichas);
-        var f = fichas.Where(x => x.Papel == PapelDaIlha.Ilhota).MinBy(x => Vector3.Distance(x.Centro, Mundo.Berco));
-        var il = new Island(f.Semente, f.Centro, f.Raio, f.Papel, MundoDeTeste.Semente);
-        var w = MundoDeTeste.Servidor(il);
-        var placa = Assert.Single(il.Placas);
-        Assert.True(il.AtivaPlaca(0, w.Tick));
-
-        w.ForceTick(placa.AtivaAte - 1);
-        w.Step(Ninguem);
-        Assert.All(placa.Ponte, c => Assert.True(il.SolidBlock(c.Item1, c.Item3, c.Item2)));
-        w.Step(Ninguem);
-        Assert.Equal(-1, placa.AtivaAte);
-        Assert.All(placa.Ponte, c => Assert.False(il.SolidBlock(c.Item1, c.Item3, c.Item2)));
     }
 
     [Fact]

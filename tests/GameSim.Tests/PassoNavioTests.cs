@@ -6,7 +6,7 @@ namespace GameSim.Tests;
 /// <summary>
 /// What SimWorld.Step does by itself to the player's ship (JOBS.md TK-Sailing, TK-ShipBlock's
 /// fire, last port and insurance, TK-Gunnery, TK-Rent, TK-Balls, TK-Bucket), on the world the
-/// server opens and with InputCommands as a client sends them. Flooding and sinking are CascoTests'.
+/// server opens and with InputCommands as a client sends them. Flooding is CascoTests'.
 /// </summary>
 public class PassoNavioTests
 {
@@ -210,9 +210,11 @@ public class PassoNavioTests
         var (w, sh, p) = ComNavio();
         var tesouro = new ItemNoChao { Tipo = TipoItem.Tesouro, Sub = (int)TipoTesouro.Ouro, Qtd = 1, NoNavio = true,
                                        LocalNavio = new Vector3(0f, sh.DeckY, 0f), MorreNoTick = int.MaxValue };
+        Assert.Equal((false, "NAO HA BAU NO CONVES PRA SEGURAR"), MundoDeTeste.Pede(w, p, TipoPedido.SeguroContratar));
         w.NoChao.Add(tesouro);
         p.Moedas = 1000;
-        Assert.True(Seguros.Contrata(w, p, w.Islands[0].Porto!, out _));
+        Assert.True(MundoDeTeste.Pede(w, p, TipoPedido.SeguroContratar).Ok);
+        Assert.Equal((false, "A CARGA JA ESTA SEGURADA"), MundoDeTeste.Pede(w, p, TipoPedido.SeguroContratar));
         Casco.Entra(sh, 1e6f);
 
         Passos(w, (int)(Casco.TempoDeAfundar * 60f) + 1);

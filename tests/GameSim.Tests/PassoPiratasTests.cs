@@ -121,6 +121,10 @@ public class PassoPiratasTests
         Assert.Contains(w.NoChao, it => it.Tipo == TipoItem.Tesouro);
         var brecha = Assert.IsType<PassagemDoNaufragio>(w.Passagem);
         Assert.True(DistXZ(brecha.Pos, pirata.Position) < 1f);
+        // it takes the swimmer onto the own ship's deck
+        p.Position = brecha.Pos;
+        Assert.True(MundoDeTeste.Pede(w, p, TipoPedido.Atravessar).Ok);
+        Assert.Equal(new Vector3(sh.Position.X, sh.Position.Y + sh.Spec.DeckY + 0.6f, sh.Position.Z), p.Position);
 
         w.ForceTick(brecha.MorreNoTick - 1);
         Passos(w, 1);

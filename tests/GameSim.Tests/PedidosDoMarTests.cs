@@ -157,6 +157,15 @@ public class PedidosDoMarTests : IClassFixture<IlhasDaClasse>
         Assert.True(Pede(w, p, TipoPedido.PlacaPisar).Ok);
         Assert.Equal(w.Tick + PlacaDaTorre.DuracaoTicks, placa.AtivaAte);
         Assert.All(placa.Ponte, c => Assert.True(ilhota.SolidBlock(c.Item1, c.Item3, c.Item2)));
+
+        // the bridge falls when its time is up
+        var nada = new Dictionary<int, InputCommand>();
+        w.ForceTick(placa.AtivaAte - 1);
+        w.Step(nada);
+        Assert.All(placa.Ponte, c => Assert.True(ilhota.SolidBlock(c.Item1, c.Item3, c.Item2)));
+        w.Step(nada);
+        Assert.Equal(-1, placa.AtivaAte);
+        Assert.All(placa.Ponte, c => Assert.False(ilhota.SolidBlock(c.Item1, c.Item3, c.Item2)));
     }
 
     [Fact]

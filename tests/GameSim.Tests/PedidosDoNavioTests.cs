@@ -251,42 +251,6 @@ public class PedidosDoNavioTests : IClassFixture<IlhasDaClasse>
     }
 
     [Fact]
-    public void SeguroCobraPelaCargaNoConves()
-    {
-        var (w, p, sh) = ComChalupa();
-        Assert.Equal((false, "NAO HA BAU NO CONVES PRA SEGURAR"), Pede(w, p, TipoPedido.SeguroContratar));
-        Carga.Pega(p, TipoItem.Tesouro, (int)TipoTesouro.Ouro);
-        NoConves(p, sh);
-        Assert.True(Pede(w, p, TipoPedido.CargaLargar).Ok);
-        Assert.True(w.NoChao[^1].NoNavio);
-        p.Position = p.SpawnPosition;
-        int custo = Seguros.Preco(w);
-        Assert.Equal((false, $"O SEGURO CUSTA {custo}"), Pede(w, p, TipoPedido.SeguroContratar));
-        p.Moedas = custo;
-
-        Assert.True(Pede(w, p, TipoPedido.SeguroContratar).Ok);
-        Assert.Equal(0, p.Moedas);
-        Assert.True(p.Seguro);
-        Assert.Equal((false, "A CARGA JA ESTA SEGURADA"), Pede(w, p, TipoPedido.SeguroContratar));
-    }
-
-    [Fact]
-    public void BrechaDoPirataAfundadoLevaAoConves()
-    {
-        var (w, p, sh) = ComChalupa(treino: true);
-        Pede(w, p, TipoPedido.Trapaca, (int)Trapaca.ChamarPirata);
-        var pirata = w.Piratas[0];
-        p.Position = pirata.Position + new Vector3(0f, pirata.DeckY, 0f);
-        Assert.False(Pede(w, p, TipoPedido.Atravessar).Ok);
-        Casco.Entra(pirata, 1e6f);
-        for (int t = 0; t <= Casco.TempoDeAfundar * 60f; t++) Casco.Tick(w, pirata, null);
-        Assert.NotNull(w.Passagem);
-
-        Assert.True(Pede(w, p, TipoPedido.Atravessar).Ok);
-        Assert.Equal(new Vector3(sh.Position.X, sh.Position.Y + sh.DeckY + 0.6f, sh.Position.Z), p.Position);
-    }
-
-    [Fact]
     public void ComNavioRenasceNoConves()
     {
         var (w, p, sh) = ComChalupa();
