@@ -63,6 +63,8 @@ public class IslandTests : IClassFixture<BercoMontado>
         il.SolidosVegPerto(arvore.Pos.X, arvore.Pos.Z, caixas, arvore.Pos.Y, arvore.Pos.Y + 1f);
         Assert.Contains(caixas, c => c.OverlapsCircleXZ(arvore.Pos, 0.3f));
         Assert.False(Combate.CabeUmCorpo(_m.W, arvore.Pos));
+        // From grade 3 on the trunk changes block and still bars the way.
+        Assert.Contains(Arvore.Gerar(arvore.Arvore, 0, 3).Solidos(), c => c.OverlapsCircleXZ(Vector3.Zero, 0.3f) && c.Min.Y < 1f);
     }
 
     [Fact]
