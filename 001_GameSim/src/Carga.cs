@@ -94,8 +94,8 @@ public static class Carga
                 if (c.IlhaSemente == ilha && !c.Achada) return false;
         for (int i = 0; i < w.NoChao.Count; i++)
         {
-            // The item being picked up is still in the list, so it is skipped here.
-            if (i == ignorarItem) continue;
+            // The item being picked up is still in the list, so it is skipped here unless more of its stack remains.
+            if (i == ignorarItem && w.NoChao[i].Qtd <= 1) continue;
             ItemNoChao it = w.NoChao[i];
             if (it.Tipo == TipoItem.Tesouro && it.MapaDoTesouroSub == sub) return false;
         }
@@ -242,6 +242,7 @@ public static class Carga
                 {
                     // Storing yaw relative to the ship lets PregaNoConves rebuild the world yaw as
                     // the ship turns.
+                    local.Y = solto.DeckY;
                     m.NoNavio = true; m.LocalNavio = local; m.YawLocal = p.FacingYaw - solto.Yaw;
                 }
             }
