@@ -629,7 +629,7 @@ public static partial class Chefes
         // The phase only ever goes up. Entering a phase forces a recovery with full posture and a
         // 0.9 s cooldown.
         int fase = c.Fracao <= 0.3f ? 2 : c.Fracao <= 0.65f ? 1 : 0;
-        if (fase > c.Fase)
+        if (fase > c.Fase && c.Estado != EstadoChefe.Quebrado)
         {
             c.Fase = fase;
             c.Estado = EstadoChefe.Recupera;
@@ -709,12 +709,13 @@ public static partial class Chefes
             }
 
             case EstadoChefe.Recupera:
+                bool jaContou = c.Mergulho <= 0 && c.Timer - Dt >= Recuperacao(c.Golpe);
                 if (c.Voando && c.Mergulho > 0) Rasante(w, c, ficha);
-                // This block adds to Passadas on every tick where the dive has ended and the
-                // recovery time has run out. When the count reaches a multiple of
+                // This block adds to Passadas once, on the first tick where the dive has ended and
+                // the recovery time has run out. When the count reaches a multiple of
                 // RasantesPorPousada, the dragon lands for DuracaoDaPousada seconds.
                 if (c.Voando && c.Mergulho <= 0 && c.Golpe == Golpe.Baforada && c.Pousado <= 0
-                    && c.Timer >= Recuperacao(c.Golpe))
+                    && c.Timer >= Recuperacao(c.Golpe) && !jaContou)
                 {
                     c.Passadas++;
                     if (c.Passadas % RasantesPorPousada == 0)
