@@ -641,7 +641,7 @@ public static class Combate
         bool manobra = livre;
         bool mirado = livre;
         if (p.Carregando) { p.AttackTime = -1f; p.Puxada = 0f; p.Bloqueando = false; }
-        p.Bloqueando = manobra && cmd.IsHeld(Buttons.Block) && p.AttackTime < 0f && p.RollTime <= 0f;
+        p.Bloqueando = manobra && !Armas.EhArco(p.EspadaAtual) && cmd.IsHeld(Buttons.Block) && p.AttackTime < 0f && p.RollTime <= 0f;
         if (p.Bloqueando && cmd.HasAim) p.FacingYaw = MathF.Atan2(cmd.AimX, cmd.AimZ);
 
         if (p.RollCd > 0f) p.RollCd = MathF.Max(0f, p.RollCd - SimConfig.Dt);
