@@ -205,6 +205,8 @@ namespace GameSim
                 for (int z = -1; z <= nz; z++)
                     v.Set(x, pe + 1 + (nz - 1 - z) / 4, z, telha);
 
+            // The highest roof row, at z = -1, is pe + 1 + nz / 4; the height counts to its top.
+            casa.Altura = (pe + 2 + nz / 4) * B;
             return casa;
         }
 
@@ -220,7 +222,7 @@ namespace GameSim
             if ((nx & 1) == 1) nx++;
             // Telhado's ridge lands at y = pe + j. nz = 9 gives j = 6, and nz = 8 gives j = 5.
             int j = (nz + 1) / 2 + 1;
-            var v = new Voxels(-1, 0, -1, nx + 2, pe + j + 5, nz + 2);
+            var v = new Voxels(-1, 0, -2, nx + 2, pe + j + 5, nz + 3);
 
             // The opening sits at y 2..3, so PoeToldo's scan at y = 2 includes it.
             void Jan(int x0)   // vão de 2 de largura, peitoril de viga
