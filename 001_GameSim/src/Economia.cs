@@ -106,8 +106,9 @@ public static class Economia
         if (!Negociavel(t)) return false;
         int custo = PrecoDeVenda(t, sub) * qtd;
         if (custo <= 0 || p.Moedas < custo) return false;
-        // Guarda returns what did not fit. Coins are taken only when it reports nothing left over.
-        if (p.Mochila.Guarda(t, sub, qtd) > 0) return false;
+        // All units must fit, as in Loja.Compra; coins are taken only once they are stored.
+        if (p.Mochila.Cabem(t, sub, qtd) < qtd) return false;
+        p.Mochila.Guarda(t, sub, qtd);
         p.Moedas -= custo;
         return true;
     }
