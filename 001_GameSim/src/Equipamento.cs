@@ -61,10 +61,15 @@ public static class Equipamento
         if (item.Vazio && antiga == 0) return false;
         if (!item.Vazio)
         {
-            // Any other belt holding the same tool subtype is cleared first, so a tool never sits
-            // in two belts.
+            // Any other belt holding the same tool subtype swaps with this belt instead, so a tool
+            // never sits in two belts and the backpack slot is kept.
             for (int c = 0; c < Cintos; c++)
-                if (c != cinto && p.Ferramenta[c] == item.Sub) p.Ferramenta[c] = 0;
+                if (c != cinto && p.Ferramenta[c] == item.Sub)
+                {
+                    p.Ferramenta[c] = antiga;
+                    p.Ferramenta[cinto] = item.Sub;
+                    return true;
+                }
         }
         p.Ferramenta[cinto] = item.Vazio ? 0 : item.Sub;
         // The old tool returns as a plain pile with no forge. A subtype of 0 or less leaves the

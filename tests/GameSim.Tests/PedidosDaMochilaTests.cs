@@ -68,6 +68,11 @@ public class PedidosDaMochilaTests : IClassFixture<IlhasDaClasse>
         Assert.True(Arruma(Arrumo.TrocaFerramenta, 1, s).Ok);
         Assert.Equal((int)TipoFerramenta.MachadoPedra, p.Ferramenta[1]);
         Assert.True(p.Mochila[s].Vazio);
+
+        // A second axe sent to another belt loses neither axe.
+        s = Da(TipoItem.Ferramenta, (int)TipoFerramenta.MachadoPedra);
+        Assert.True(Arruma(Arrumo.TrocaFerramenta, 2, s).Ok);
+        Assert.Equal(2, p.Ferramenta.Count(f => f == (int)TipoFerramenta.MachadoPedra) + p.Mochila.Conta(TipoItem.Ferramenta, (int)TipoFerramenta.MachadoPedra));
     }
 
     [Fact]
