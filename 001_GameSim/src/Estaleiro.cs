@@ -41,9 +41,10 @@ public static class Estaleiro
     public static bool Melhora(SimWorld w, PlayerState p, Porto pt, out string porque)
     {
         ShipState velho = w.Ship;
-        // Only an existing brig is refused. With no ship in the water, the brig can still be
-        // bought outright.
+        // Only an existing brig, in the water or in the fleet, is refused. With no ship in the
+        // water and no brig owned, the brig can still be bought outright.
         if (velho != null && velho.Spec.Kind == ShipKind.Brigue) { porque = "O BRIGUE JA E O MAIOR ESTALEIRO DAQUI"; return false; }
+        if (w.Frota.Contains(ShipKind.Brigue)) { porque = "O BRIGUE JA E SEU, TROQUE DE CASCO"; return false; }
 
         int preco = PrecoBrigueAgora(w);
         bool temMaterial = p.Mochila.Conta(TipoItem.Recurso, 5) >= BrigueMadeira

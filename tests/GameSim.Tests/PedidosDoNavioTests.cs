@@ -104,6 +104,9 @@ public class PedidosDoNavioTests : IClassFixture<IlhasDaClasse>
         Assert.Equal((true, ""), NoEstaleiro(w, p, Obra.TrocaCasco, (int)ShipKind.Chalupa));
         Assert.Equal(ShipKind.Chalupa, w.Ship.Spec.Kind);
         Assert.NotSame(chalupa, w.Ship);
+        // The brig in the fleet is not sold a second time.
+        p.Moedas = Estaleiro.PrecoBrigue;
+        Assert.Equal((false, "O BRIGUE JA E SEU, TROQUE DE CASCO"), NoEstaleiro(w, p, Obra.Brigue));
     }
 
     [Fact]
