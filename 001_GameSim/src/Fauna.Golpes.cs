@@ -143,7 +143,6 @@ public static partial class Fauna
         // A dive needs an active chase with a target, an elapsed cooldown and a horizontal
         // distance of 6..34 m.
         if (b.Estado != EstadoBicho.Persegue || b.AlvoId < 0) return;
-        b.Cooldown -= 1f / 60f;
         if (b.Cooldown > 0f) return;
         if (!w.Players.TryGetValue(b.AlvoId, out var p)) return;
         float dx = b.Pos.X - p.Position.X, dz = b.Pos.Z - p.Position.Z;
