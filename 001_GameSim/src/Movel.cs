@@ -105,7 +105,7 @@ public sealed class Movel
             for (int x = -2; x <= 2; x++)
                 if (x * x + (y - 6) * (y - 6) * 2 <= 8) v.Set(x, y, 0, 10);
         for (int x = -4; x <= -1; x++)               // braรงo
-            for (int z = 3; z <= 5; z++) v.Set(z, 5, x, 4);
+            for (int z = 3; z <= 5; z++) v.Set(x, 5, z, 4);
 
         return m;
     }
