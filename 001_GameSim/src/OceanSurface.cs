@@ -283,7 +283,7 @@ public static class OceanBuoyancy
             target = target with
             {
                 Height = target.Height - Casco.AfundadoEm(ship.Naufragio),
-                Pitch = target.Pitch + 0.10f * MathF.Min(1f, ship.Naufragio / 4f),
+                Pitch = target.Pitch - 0.10f * MathF.Min(1f, ship.Naufragio / 4f),
             };
         }
         // Non-finite settings fall back to the defaults, and finite ones are held to 0.1..30.
