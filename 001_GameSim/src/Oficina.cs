@@ -332,12 +332,17 @@ public static class Oficina
     }
 
     /// <summary>
-    /// Each ingredient is compared with the bag count by type and sub alone.
+    /// Each ingredient, summed over all cost lines of the same type and sub, is compared with the
+    /// bag count by type and sub alone.
     /// </summary>
     public static bool TemMaterial(PlayerState p, in Receita r)
     {
         foreach (var c in r.Custa)
-            if (p.Mochila.Conta(c.Tipo, c.Sub) < c.Qtd) return false;
+        {
+            int precisa = 0;
+            foreach (var d in r.Custa) if (d.Tipo == c.Tipo && d.Sub == c.Sub) precisa += d.Qtd;
+            if (p.Mochila.Conta(c.Tipo, c.Sub) < precisa) return false;
+        }
         return true;
     }
 
