@@ -473,6 +473,7 @@ public sealed class Planta
                 if ((float)(x * x) / (cx * cx) <= 1.05f)
                     v.Set(x, y, -cz, (byte)BlocoVeg.Concha);
         }
+        p.Altura = (2 + paredes) * Planta.B;
 
         return p;
     }
@@ -529,7 +530,7 @@ public sealed class Planta
     private static Planta Garrafa(int seed)
     {
         Rng r = new Rng(seed * 31 + 2411);
-        const int lado = 4, alt = 4;
+        const int lado = 5, alt = 4;
         Voxels v = Caixa(lado, alt);
         var p = new Planta(TipoPlanta.Garrafa, seed, v)
         {
