@@ -161,7 +161,7 @@ namespace GameSim
             var rng = new Rng(seed * 31 + 2411);
             // Later crates overwrite earlier ones where they overlap.
             int n = rng.Int(2, 5);
-            var v = new Voxels(-8, 0, -8, 17, 14, 17);
+            var v = new Voxels(-8, 0, -8, 18, 14, 18);
             var prop = new Prop(TipoProp.Caixas, seed, v);
             for (int k = 0; k < n; k++)
             {
