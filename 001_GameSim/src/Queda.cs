@@ -287,16 +287,19 @@ public static class Queda
                 if (dx * dx + dz * dz > 1.4f * 1.4f) continue;
                 if (MathF.Abs((p.Position.Y + 0.9f) - it.Pos.Y) > 2.0f) continue;
 
+                int sobra = 0;
                 if (it.Forja is { } forjada)
                 {
                     // Mochila sem espaço para a arma forjada: ele fica.
                     if (!p.Mochila.GuardaForjada(it.Tipo, it.Sub, forjada)) break;
                 }
                 // Nada coube na mochila: ele fica.
-                else if (p.Mochila.Guarda(it.Tipo, it.Sub, it.Qtd) >= it.Qtd) break;
+                else if ((sobra = p.Mochila.Guarda(it.Tipo, it.Sub, it.Qtd)) >= it.Qtd) break;
 
-                w.Coletas.Add(new EventoColeta(it.Pos + new Vector3(0, 0.3f, 0), it.Tipo, it.Sub, it.Qtd));
+                w.Coletas.Add(new EventoColeta(it.Pos + new Vector3(0, 0.3f, 0), it.Tipo, it.Sub, it.Qtd - sobra));
                 w.Toca(it.Tipo == TipoItem.Tesouro ? IdSom.Moeda : IdSom.Colhe, it.Pos, 0, 0.7f);
+                // O que não coube fica no chão para o próximo jogador.
+                if (sobra > 0) { it.Qtd = sobra; continue; }
                 // Safe mid-loop because of the backward iteration; the break leaves the player
                 // loop since the item is gone.
                 w.NoChao.RemoveAt(i);

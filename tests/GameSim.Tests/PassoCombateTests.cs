@@ -243,6 +243,14 @@ public class PassoCombateTests
         Assert.Empty(w.NoChao);
         Assert.Equal(1, p.Mochila.Conta(TipoItem.Recurso, 5));
         Assert.Contains(w.Coletas, c => c.Tipo == TipoItem.Recurso);
+
+        // With room for one, one of a pile of three is taken and the other two stay on the ground.
+        for (int i = 0; i < Inventario.Slots; i++) p.Mochila[i] = ItemPilha.De(TipoItem.Recurso, 5, i == 0 ? 98 : 99);
+        var r = new Rng(1);
+        Queda.Larga(w, p.Position, TipoItem.Recurso, 5, 3, ref r, assenta: true).Carencia = 0;
+        Passos(w, 1, p);
+        Assert.Equal(2, Assert.Single(w.NoChao).Qtd);
+        Assert.Equal(Inventario.Slots * 99, p.Mochila.Conta(TipoItem.Recurso, 5));
     }
 
     [Fact]
