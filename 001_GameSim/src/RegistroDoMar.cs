@@ -242,6 +242,7 @@ public sealed class RegistroDoMar
             w.Moveis.Add(m);
             if (m.Id >= w.ProximoMovelId) w.ProximoMovelId = m.Id + 1;
         }
+        w.NoChao.Clear();
         foreach (var it in NoChaoDoMundo)
             if (it != null && it.Length >= 9 && it.All(double.IsFinite) && GameSim.Enums.Vale<GameSim.TipoItem>((int)it[0]))
             {
