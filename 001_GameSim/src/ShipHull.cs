@@ -61,6 +61,7 @@ public sealed class ShipHull
         float au = MathF.Abs(u);
         // At either end |u| is 1, so k is 1 and the width is 5% of HalfWid at the bow and 38% at
         // the stern; past the ends it clamps to zero.
+        if (au > 1f) return 0f;
         if (au <= MeiaCorpo) return s.HalfWid;
         float k = (au - MeiaCorpo) / MeiaPonta;
         float c = 1f - k * k * (u > 0 ? MeiaAfinaProa : MeiaAfinaPopa);
