@@ -172,8 +172,9 @@ public static class Trapacas
                 {
                     // Grants exactly the next cost, then checks again; a failure now is reported
                     // as the missing earlier node.
-                    p.PontosHab += Habilidades.CustoDoProximo(p, h);
-                    if (!Habilidades.PodeComprar(p, h)) { porque = "FALTA O NO ANTERIOR NA ARVORE"; return false; }
+                    var custo = Habilidades.CustoDoProximo(p, h);
+                    p.PontosHab += custo;
+                    if (!Habilidades.PodeComprar(p, h)) { p.PontosHab -= custo; porque = "FALTA O NO ANTERIOR NA ARVORE"; return false; }
                 }
                 return Habilidades.Comprar(p, h);
             }
