@@ -4,7 +4,7 @@ using GameSim;
 namespace GameSim.Tests;
 
 /// <summary>
-/// The fights SimWorld.Step runs by itself (JOBS.md TK-Combate and below): the player's blade,
+/// The fights SimWorld.Step runs by itself: the player's blade,
 /// bow, ring and hotbar, skeletons, creatures and bosses, arrows, darts and puddles, felled trees,
 /// camp raids and the mission chain. Foes come through the server's cheat requests.
 /// </summary>

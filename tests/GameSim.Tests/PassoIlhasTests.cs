@@ -4,7 +4,7 @@ using GameSim;
 namespace GameSim.Tests;
 
 /// <summary>
-/// The islands around the players (JOBS.md TK-Residencia, TK-Livro, TK-Raids): loaded near a focus and dropped far away with their memory, harvests regrowing, and
+/// The islands around the players: loaded near a focus and dropped far away with their memory, harvests regrowing, and
 /// camp raids in waves until the camp is cleared for good.
 /// </summary>
 public class PassoIlhasTests

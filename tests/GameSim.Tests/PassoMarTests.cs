@@ -4,8 +4,7 @@ using GameSim;
 namespace GameSim.Tests;
 
 /// <summary>
-/// The open sea SimWorld.Step runs by itself (JOBS.md TK-Swim's breath, TK-Marine, TK-Weather and
-/// TK-WeatherCtl): drowning, sharks coming and going, and the weather the world is told to change.
+/// The open sea SimWorld.Step runs by itself: drowning, sharks coming and going, and the weather the world is told to change.
 /// </summary>
 public class PassoMarTests
 {

@@ -4,9 +4,8 @@ using GameSim;
 namespace GameSim.Tests;
 
 /// <summary>
-/// What SimWorld.Step does by itself to the player's ship (JOBS.md TK-Sailing, TK-ShipBlock's
-/// fire, last port and insurance, TK-Gunnery, TK-Rent, TK-Balls, TK-Bucket), on the world the
-/// server opens and with InputCommands as a client sends them. Flooding is CascoTests'.
+/// What SimWorld.Step does by itself to the player's ship (sailing, fire, last port and
+/// insurance, gunnery, berth rent, cannon balls, the bucket), on the world the server opens and with InputCommands as a client sends them. Flooding is CascoTests'.
 /// </summary>
 public class PassoNavioTests
 {

@@ -4,8 +4,7 @@ using GameSim;
 namespace GameSim.Tests;
 
 /// <summary>
-/// The pirates SimWorld.Step runs by itself (JOBS.md TK-Pirates, TK-Passagem): outposts waking near
-/// the player's ship, the chase and the broadside, ramming and boarding, despawning far away, and
+/// The pirates SimWorld.Step runs by itself: outposts waking near the player's ship, the chase and the broadside, ramming and boarding, despawning far away, and
 /// the wreck passage a sunk pirate opens.
 /// </summary>
 public class PassoPiratasTests
