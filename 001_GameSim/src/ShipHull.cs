@@ -180,12 +180,12 @@ public sealed class ShipHull
             }
         }
 
-        //m1 — quilha, popa(janelas), gurupes em degraus, portaloes, escotilha
+        //quilha, popa(janelas), gurupes em degraus, portaloes, escotilha
         Quilha(h, s); Popa(h, s); Gurupes(h, s); Portalos(h, s); Escotilha(h, s);
         return h;
     }
 
-    // m4: escotilha do convés de cima — posicao
+    // escotilha do convés de cima — posicao
     public static float EscotilhaZ(ShipSpec s)
     {
         float lo = s.QuarterStart + B, hi = s.HalfLen - 4f;
@@ -275,7 +275,7 @@ public sealed class ShipHull
         }
     }
 
-    // m1' — quilha: bloco saliente no plano de simetria, de popa a proa.
+    // quilha: bloco saliente no plano de simetria, de popa a proa.
     private static void Quilha(ShipHull h, ShipSpec s)
     {
         // Stops one cell short of each end, and adds a keel block under the bottom cell only where
@@ -294,7 +294,7 @@ public sealed class ShipHull
                 h.Set(off, iy, izT - 1, BlocoNavio.Trave);
     }
 
-    // m2' — popa: fileira de janelas no espelho, vidro alternando com trave
+    // popa: fileira de janelas no espelho, vidro alternando com trave
     private static void Popa(ShipHull h, ShipSpec s)
     {
         int izT = Cel(-s.HalfLen);
@@ -308,7 +308,7 @@ public sealed class ShipHull
                 h.Set(ix, iyF, izT, (ix & 1) == 0 ? BlocoNavio.Vidro : BlocoNavio.Trave);
     }
 
-    // m3' — portaloes de embarque dos dois bordos: abertura na borda, na altura da escada
+    // portaloes de embarque dos dois bordos: abertura na borda, na altura da escada
     private static void Portalos(ShipHull h, ShipSpec s)
     {
         // Clears one layer, at Cel(DeckY + B), two cells long ending at the ladder's cell.
