@@ -48,9 +48,9 @@ public sealed class Arvore
     public List<Aabb> Solidos()
     {
         var lista = new List<Aabb>();
-        // Values 1..4 and 44 become wood boxes widened by Engrossa on X and Z only. For example, a block
+        // Values 1..4 and TroncoVelho become wood boxes widened by Engrossa on X and Z only. For example, a block
         // spanning 0..0.5 becomes -0.22..0.72, and its height is unchanged.
-        foreach (var c in V.ParaSolidos(B, m => (m >= 1 && m <= 4) || m == 44))
+        foreach (var c in V.ParaSolidos(B, m => (m >= 1 && m <= 4) || m == (byte)BlocoVeg.TroncoVelho))
             lista.Add(new Aabb(new Vector3(c.Min.X - Engrossa, c.Min.Y, c.Min.Z - Engrossa),
                 new Vector3(c.Max.X + Engrossa, c.Max.Y, c.Max.Z + Engrossa)));
         foreach (var c in V.ParaSolidos(B, m => m >= 5 && m <= 8))
@@ -124,7 +124,7 @@ public sealed class Arvore
                 v.Set(x, y, z, (byte)(h % 7 == 0 ? rara : pintada));
             }
             else if (grau >= 3 && (bl is BlocoVeg.Tronco or BlocoVeg.Galho))
-                v.Set(x, y, z, 44);
+                v.Set(x, y, z, (byte)BlocoVeg.TroncoVelho);
         }
         return a;
     }
