@@ -4,7 +4,7 @@ using System.Numerics;
 namespace GameSim;
 
 /// <summary>
-/// Decide o mobiliรกrio de uma casa a partir do PAPEL da ilha e da geometria.
+/// Decide o mobiliário de uma casa a partir do PAPEL da ilha e da geometria.
 /// </summary>
 public static class Mobiliador
 {
@@ -17,7 +17,7 @@ public static class Mobiliador
     {
         var lista = new List<MovelPosto>();
         // Docks return an empty list before any random draw.
-        if (cs.Tipo == TipoCasa.Doca) return lista; // doca nรฃo tem mobรญlia
+        if (cs.Tipo == TipoCasa.Doca) return lista; // doca não tem mobília
         var r = new Rng(seed ^ 0xB11A);
         // Interior bounds are inset two cells from each edge of the building volume and halved. X0
         // -10 with NX 20 gives cx -4, cxe 4 and xm 0; trasZ and frente sit 0.55 inside the Z
@@ -71,7 +71,7 @@ public static class Mobiliador
                 Ee(TipoMovel.Bigorna, 1);
                 break;
             case Papel.Itens:
-                Ed(TipoMovel.Balcao, xm, (pz + doPz) / 2 + 0.4f);     // exposiรงรฃo
+                Ed(TipoMovel.Balcao, xm, (pz + doPz) / 2 + 0.4f);     // exposição
                 Ed(TipoMovel.Estante, cx + 0.9f, frente);            // e mercadoria ao fundo
                 Ed(TipoMovel.Estante, cxe - 0.9f, frente);
                 break;
@@ -101,7 +101,7 @@ public static class Mobiliador
                 Ed(TipoMovel.Estante, cx + 0.9f, frente);
                 break;
             case Papel.Deposito:
-                // Serraria + bancada + baรบs.
+                // Serraria + bancada + baús.
                 Ee(TipoMovel.Serraria, -1);
                 Ee(TipoMovel.Bancada, 1);
                 Ed(TipoMovel.Bau, cx + 1.0f, frente);

@@ -37,7 +37,7 @@ public sealed class Movel
     /// </summary>
     public List<Aabb> Solidos() => V.ParaSolidos(B, null);
 
-    // Caixa do modelo: X e Z centrados na origem, Y do chรฃo para cima.
+    // Caixa do modelo: X e Z centrados na origem, Y do chão para cima.
     private static Voxels Caixa(int mx, int alt, int mz)
         => new(-mx, 0, -mz, mx * 2 + 1, alt + 1, mz * 2 + 1);
 
@@ -104,7 +104,7 @@ public sealed class Movel
         for (int y = 5; y <= 8; y++)                 // moldura do serrote
             for (int x = -2; x <= 2; x++)
                 if (x * x + (y - 6) * (y - 6) * 2 <= 8) v.Set(x, y, 0, 10);
-        for (int x = -4; x <= -1; x++)               // braรงo
+        for (int x = -4; x <= -1; x++)               // braço
             for (int z = 3; z <= 5; z++) v.Set(x, 5, z, 4);
 
         return m;
@@ -241,12 +241,12 @@ public sealed class Movel
         var v = Caixa(9, 10, 2);
         var m = new Movel(TipoMovel.Rede, seed, v);
 
-        // Duas colunas de amarraรงรฃo.
+        // Duas colunas de amarração.
         for (int dx = -1; dx <= 1; dx += 2)
             for (int h = 0; h < 9; h++)
                 v.Set(dx * 9, h, 0, 4);
 
-        // Rede em catenรกria.
+        // Rede em catenária.
         for (int x = -8; x <= 8; x++)
         {
             float t = x / 8f;
@@ -304,7 +304,7 @@ public sealed class Movel
         var v = Caixa(5, 7, 5);
         var m = new Movel(TipoMovel.MesaRedonda, seed, v);
 
-        for (int y = 0; y < 5; y++) v.Set(0, y, 0, 4);   // pรฉ central grosso
+        for (int y = 0; y < 5; y++) v.Set(0, y, 0, 4);   // pé central grosso
         v.Set(-1, 0, 0, 4); v.Set(1, 0, 0, 4);
         v.Set(0, 0, -1, 4); v.Set(0, 0, 1, 4);
 
@@ -381,10 +381,10 @@ public sealed class Movel
                     bool boca = y >= 2 && MathF.Abs(x) <= 3 && z <= 0;
                     v.Set(x, y, z, boca ? (byte)0 : (byte)1); // boca na frente e em cima
                 }
-        // Carvรฃo aquecido.
+        // Carvão aquecido.
         for (int x = -3; x <= 3; x++)
             for (int z = -3; z <= 0; z++) v.Set(x, 2, z, 9);
-        // Chaminรฉ.
+        // Chaminé.
         for (int y = 5; y < 9; y++) { v.Set(-2, y, 3, 1); v.Set(2, y, 3, 1); v.Set(0, y, 3, 1); }
         return m;
     }
@@ -420,7 +420,7 @@ public sealed class Movel
         for (int x = -2; x <= 2; x++)
             for (int y = 4; y <= 7; y++)
                 if (MathF.Abs(x) != 2 || y <= 5) v.Set(x, y, 0, 10);
-        v.Set(0, 8, 0, 10); v.Set(0, 9, 0, 10); // cabeรงa
+        v.Set(0, 8, 0, 10); v.Set(0, 9, 0, 10); // cabeça
         return m;
     }
 
@@ -437,9 +437,9 @@ public sealed class Movel
         for (int x = -4; x <= 4; x++)
             for (int z = -8; z <= 8; z++)
             {
-                v.Set(x, 3, z, 11);                                   // colchรฃo
+                v.Set(x, 3, z, 11);                                   // colchão
                 // The sheet covers only z >= -2, so the pillows at z -6 rest on bare mattress.
-                if (z >= -2) v.Set(x, 4, z, 12);                      // lenรงol
+                if (z >= -2) v.Set(x, 4, z, 12);                      // lençol
             }
         for (int x = -3; x <= 3; x += 3) v.Set(x, 4, -6, 13);         // travesseiros
         return m;
