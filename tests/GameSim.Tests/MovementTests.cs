@@ -11,7 +11,7 @@ public class MovementTests
 {
     const int Semente = 140140;
 
-    /// <summary>The berço as 002_Server builds it, built once; the tests only read its terrain.</summary>
+    /// <summary>The berço as Server builds it, built once; the tests only read its terrain.</summary>
     static readonly Lazy<Island> Berco = new(() =>
     {
         var forma = FormaDoMundo.DoSimConfig();

@@ -11,7 +11,7 @@ namespace GameSim.Tests;
 public sealed class ColecaoDoMundo { }
 
 /// <summary>
-/// The world as 002_Server/src/Server/Servidor.cs builds it: the shape from SimConfig, the ocean
+/// The world as Server/src/Server/Servidor.cs builds it: the shape from SimConfig, the ocean
 /// and the cradle island of the world seed.
 /// </summary>
 public static class MundoDeTeste

@@ -11,7 +11,7 @@ public class PassoIlhasTests
 {
     static readonly Dictionary<int, InputCommand> Ninguem = new();
 
-    /// <summary>The residency as 002_Server/src/Server/Servidor.cs sets it up for <paramref name="w"/>.</summary>
+    /// <summary>The residency as Server/src/Server/Servidor.cs sets it up for <paramref name="w"/>.</summary>
     static Residencia Residencia(SimWorld w) => new()
     {
         SementeDoMundo = w.SementeDoMundo,
