@@ -24,7 +24,7 @@ public static class Casco
     public const float TempoDeAfundar = 6f;
     /// <summary>Metros por segundo que o navio desce enquanto naufraga.</summary>
     public const float VelocidadeDeAfundar = 0.8f;
-    /// <summary>Blocos que cada golpe arranca: o desgaste é isso sobre a vida do navio (RF_130).</summary>
+    /// <summary>Blocos que cada golpe arranca: o desgaste é isso sobre a vida do navio.</summary>
     public const float BlocosPorGolpe = 100f;
     /// <summary>Com o porão cheio, o navio perde esta parte do empuxo e do giro.</summary>
     public const float PerdaDeEmpuxo = 0.6f, PerdaDeGiro = 0.4f;

@@ -51,9 +51,9 @@ public sealed class ShipSpec
 
     // O que faz da chalupa um navio a mais que um casco com mastro. Tudo isto
     // sai de Montar.
-    public float VidaMax;                 // montar -- defesa derrube, BD_150
-    public float AreaDoPorao;             // montar -- largura × comprimento, m²: nº da BD_120
-    public int Blocos;                    // montar -- tabela de dano pelo nº de blocos, RF_130
+    public float VidaMax;                 // montar -- defesa derrube
+    public float AreaDoPorao;             // montar -- largura × comprimento, m²
+    public int Blocos;                    // montar -- tabela de dano pelo nº de blocos
     public ShipHull Hull;
     public RomboSpec[] Rombos = [];       // por baixo do convés, nos dois costados
     public Aabb[] Solids = [];            // tudo que a bola e a retícula enxergam: casco + peças
@@ -157,9 +157,9 @@ public sealed class ShipSpec
         var solids = s.Hull.ParaSolidos();
         SolidosDasPecas(s, solids);
         s.Solids = solids.ToArray();
-        // RF_130: nº de blocos do casco.
+        // nº de blocos do casco.
         s.Blocos = ContaBlocos(s.Hull);
-        // RF_150: a vida do navio é o nº de blocos.
+        // a vida do navio é o nº de blocos.
         s.VidaMax = s.Blocos;
         s.AreaDoPorao = ContaAreaDoPorao(s);
         // Rombos por baixo do convés, um em cada costado; o número de fileiras
@@ -210,7 +210,7 @@ public sealed class ShipSpec
                 float bordaZ = z + Desencontro(c);
                 // Nunca junto à proa ou à popa.
                 if (Abs(bordaZ) > s.HalfLen * 0.62f) continue;
-                // Um rombo de cada lado (RF_005).
+                // Um rombo de cada lado.
                 foreach (int side in new[] { -1, 1 })
                     lista.Add(new RomboSpec
                     {
@@ -303,7 +303,7 @@ public sealed class ShipSpec
         return n;
     }
 
-    /// AREA_DO_PORAO: largura × comprimento do fundo do porão, em m² (BD_120).
+    /// AREA_DO_PORAO: largura × comprimento do fundo do porão, em m².
     /// Lido da cavidade do poço.
     static float ContaAreaDoPorao(ShipSpec s)
     {
