@@ -133,30 +133,30 @@ namespace GameSim
             // Camada por camada abaixo da linha d'agua: o vazio que o mar
             // alcanca por fora mas nao pela propria camada e agua dentro do casco.
             var nivel = new bool[NX, NZ];
-            var fila2 = new Queue<(int x, int z)>();
+            var filaDaCamada = new Queue<(int x, int z)>();
             // Only layers y=-6..-1 are tested here. Layer y=0 takes part in the 3D flood but is
             // not checked.
             for (int y = -6; y < 0; y++)
             {
-                // nivel and fila2 are reused, so they are cleared for every layer.
+                // nivel and filaDaCamada are reused, so they are cleared for every layer.
                 Array.Clear(nivel);
-                fila2.Clear();
-                // T2 captures the loop's y, so each flood stays inside the current layer.
-                void T2(int ix, int iz)
+                filaDaCamada.Clear();
+                // TentaNaCamada captures the loop's y, so each flood stays inside the current layer.
+                void TentaNaCamada(int ix, int iz)
                 {
                     int a = ix + 10, c = iz + 30;
                     if (a < 0 || c < 0 || a >= NX || c >= NZ) return;
                     if (nivel[a, c]) return;
                     if (p.Casco.Solido(ix, y, iz)) return;
                     nivel[a, c] = true;
-                    fila2.Enqueue((ix, iz));
+                    filaDaCamada.Enqueue((ix, iz));
                 }
-                for (int x = -10; x <= 9; x++) { T2(x, -30); T2(x, 39); }
-                for (int z = -30; z <= 39; z++) { T2(-10, z); T2(9, z); }
-                while (fila2.Count > 0)
+                for (int x = -10; x <= 9; x++) { TentaNaCamada(x, -30); TentaNaCamada(x, 39); }
+                for (int z = -30; z <= 39; z++) { TentaNaCamada(-10, z); TentaNaCamada(9, z); }
+                while (filaDaCamada.Count > 0)
                 {
-                    var (x, z) = fila2.Dequeue();
-                    T2(x + 1, z); T2(x - 1, z); T2(x, z + 1); T2(x, z - 1);
+                    var (x, z) = filaDaCamada.Dequeue();
+                    TentaNaCamada(x + 1, z); TentaNaCamada(x - 1, z); TentaNaCamada(x, z + 1); TentaNaCamada(x, z - 1);
                 }
                 // An empty cell the sea reaches through another layer, but not from this layer's
                 // own edges, is water inside the hull. A fully sealed void has fora false and

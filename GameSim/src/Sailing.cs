@@ -407,8 +407,7 @@ public static class Sailing
         ship.VentoForca += (achado - ship.VentoForca) * MathF.Min(1f, 1.2f * dt);
 
         var oceanFrame = world.OceanWeather.FrameAt(world.Tick);
-        var dir22 = oceanFrame.WindDirection;
-        var wind = new Vector3(dir22.X, 0f, dir22.Y);
+        var wind = new Vector3(oceanFrame.WindDirection.X, 0f, oceanFrame.WindDirection.Y);
 
         if (ship.MastroCaido > 0f)
         {
