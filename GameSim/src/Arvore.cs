@@ -268,7 +268,7 @@ public sealed class Arvore
         {
             int alt = r.Int(3, 5);
             // Max(1, ...) keeps the divisor non-zero when the crown starts at or above the top.
-            float fy = (float)(y0 - inicio) / MathF.Max(1f, (c - inicio));
+            float fy = (y0 - inicio) / MathF.Max(1f, c - inicio);
             // The band radius falls linearly from raioBase + 1 at inicio to 1 at the top. For
             // example, with raioBase 5 it runs from 6 down to 1.
             int raio = (int)MathF.Round(raioBase * (1f - fy) + 1f);
@@ -323,7 +323,7 @@ public sealed class Arvore
                     if (d > 1f) continue;
                     // a parte de fora dela desmancha aos poucos, pro contorno da
                     // folha não ficar duro
-                    if (d > 0.55f && (float)(r.Next() % 100) < (d - 0.55f) * 130f) continue;
+                    if (d > 0.55f && r.Next() % 100 < (d - 0.55f) * 130f) continue;
                     int ax = cx + dx, ay = cy + dy, az = cz + dz;
                     if (ay < 0) continue;           // não enterra no chão
                     if (v.Solido(ax, ay, az)) continue;   // não cobre tronco/galho/fio

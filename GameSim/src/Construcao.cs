@@ -109,7 +109,7 @@ namespace GameSim
             // At y = 4 only the door is open, because casebre windows stop at y = 3, so xa..xb
             // ends up as the two door columns. The floor test keeps the overhang columns out.
             for (int x = V.X0; x < V.X0 + V.NX; x++)
-                if ((BlocoCasa)Get(x, 4, 0) == BlocoCasa.Ar && Get(x, 0, 0) != BlocoCasa.Ar) { xa = Math.Min(xa, x); xb = Math.Max(xb, x); }
+                if (Get(x, 4, 0) == BlocoCasa.Ar && Get(x, 0, 0) != BlocoCasa.Ar) { xa = Math.Min(xa, x); xb = Math.Max(xb, x); }
             // With no opening found, xa and xb keep their start values, and no sign is placed.
             if (xb < xa) return;
             // só se a placa couber inteira na fachada
@@ -137,7 +137,7 @@ namespace GameSim
             // At y = 2 every front opening counts, including windows and wall gaps as well as the
             // door. The stripe runs from the leftmost opening to the rightmost.
             for (int x = V.X0; x < V.X0 + V.NX; x++)
-                if ((BlocoCasa)Get(x, 2, 0) == BlocoCasa.Ar && Get(x, 0, 0) != BlocoCasa.Ar) { xa = Math.Min(xa, x); xb = Math.Max(xb, x); }
+                if (Get(x, 2, 0) == BlocoCasa.Ar && Get(x, 0, 0) != BlocoCasa.Ar) { xa = Math.Min(xa, x); xb = Math.Max(xb, x); }
             if (xb < xa) return;
             // The stripe runs one block past the outer openings on each side. Every builder keeps
             // wall or a corner beyond its front openings, so xa - 1 and xb + 1 stay between 0 and
@@ -274,7 +274,7 @@ namespace GameSim
             for (int y = 1; y < pe; y++) { v.Set(dx - 3, y, -2, (byte)BlocoCasa.Viga); v.Set(dx + 4, y, -2, (byte)BlocoCasa.Viga); }
 
             // Half a metre per block, so pe = 5 and j = 5 give 6 m.
-            casa.Altura = (pe + j + 2) * 0.5f;
+            casa.Altura = (pe + j + 2) * B;
             return casa;
         }
 
@@ -386,7 +386,7 @@ namespace GameSim
                 v.Set(cz, top + 3, 2, (byte)BlocoCasa.Viga); v.Set(cz, top + 3, 3, (byte)BlocoCasa.Viga);
             }
 
-            casa.Altura = (pe + j + 2) * 0.5f;
+            casa.Altura = (pe + j + 2) * B;
             return casa;
         }
 
@@ -452,7 +452,7 @@ namespace GameSim
 
             Telhado(v, nx, nz, pe, telha, (byte)BlocoCasa.Tabua);
 
-            casa.Altura = (pe + (nz + 1) / 2 + 2) * 0.5f;
+            casa.Altura = (pe + (nz + 1) / 2 + 2) * B;
             return casa;
         }
 

@@ -20,7 +20,7 @@ public sealed class Planta
 
     private Planta(TipoPlanta tipo, int seed, Voxels v) { Tipo = tipo; Seed = seed; V = v; }
 
-    public BlocoVeg Get(int ix, int iy, int iz) => (BlocoVeg)(byte)V.Get(ix, iy, iz);
+    public BlocoVeg Get(int ix, int iy, int iz) => (BlocoVeg)V.Get(ix, iy, iz);
     public bool Solido(int ix, int iy, int iz) => V.Solido(ix, iy, iz);
 
     /// <summary>Caixas de colisão da planta — só as espécies pisáveis (arbusto, pedra).</summary>

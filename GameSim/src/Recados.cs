@@ -277,9 +277,9 @@ public static class Recados
         int b = p.RecadosNaMao[i].Base;
         return r.Tipo switch
         {
-            TipoRecado.Colher  => (int)p.Mochila.Conta(TipoItem.Recurso, r.Sub),
-            TipoRecado.Minerar => (int)p.Mochila.Conta(TipoItem.Minerio, r.Sub),
-            TipoRecado.Forjar  => (int)p.Mochila.Conta(TipoItem.Ferramenta, r.Sub),
+            TipoRecado.Colher  => p.Mochila.Conta(TipoItem.Recurso, r.Sub),
+            TipoRecado.Minerar => p.Mochila.Conta(TipoItem.Minerio, r.Sub),
+            TipoRecado.Forjar  => p.Mochila.Conta(TipoItem.Ferramenta, r.Sub),
             TipoRecado.Abater  => p.Abates - b,
             TipoRecado.Chefe   => p.ChefesAbatidos - b,
             _                  => p.BichosAbatidos - b,
