@@ -391,24 +391,24 @@ public sealed class Porto
             // Pivot is the centre of the building's grid in world units, with 0.5 per cell. For
             // example, X0 0 and NX 16 give 4. Furniture offsets are rotated about this pivot and
             // then added to Pos.
-            float hrSouth = (com.V.X0 + com.V.NX * 0.5f) * 0.5f;
-            float hrEstados = (com.V.Z0 + com.V.NZ * 0.5f) * 0.5f;
+            float pivoX = (com.V.X0 + com.V.NX * 0.5f) * 0.5f;
+            float pivoZ = (com.V.Z0 + com.V.NZ * 0.5f) * 0.5f;
             var moveis = Mobiliador.Para(com, pred.Papel, pred.Seed);
             foreach (var mob in moveis)
             {
                 var bancada = GameSim.Bancadas.Do(mob.Tipo);
                 if (bancada == TipoBancada.Nenhuma) continue;
-                var (q, u) = RotQ(mob.PosLocal.X - hrSouth, mob.PosLocal.Z - hrEstados, pred.YawQ);
+                var (q, u) = RotQ(mob.PosLocal.X - pivoX, mob.PosLocal.Z - pivoZ, pred.YawQ);
                 w.pt.Bancadas.Add(new BancadaPosto(bancada,
                     new Vector3(q + pred.Pos.X, mob.PosLocal.Y + pred.Pos.Y, u + pred.Pos.Z)));
             }
             // Procura o lugar do NPC perto da fila da prateleira, sem colidir com nenhum móvel.
-            float curvaDaPrateleira = (com.V.Z0 + com.V.NZ - 3) * 0.5f;
+            float zDaPrateleira = (com.V.Z0 + com.V.NZ - 3) * 0.5f;
             // Fallback if every offset collides: 0.6 in front of the shelf line.
-            float moveaX = hrSouth, moveaZ = curvaDaPrateleira - 0.6f;
+            float npcX = pivoX, npcZ = zDaPrateleira - 0.6f;
             foreach (var (ox, oz) in new[] { (0f, -1.3f), (1.5f, -0.9f), (-1.5f, -0.9f), (0f, -2.1f), (2.2f, -1.6f), (-2.2f, -1.6f) })
             {
-                float cx = hrSouth + ox, cz = curvaDaPrateleira + oz;
+                float cx = pivoX + ox, cz = zDaPrateleira + oz;
                 bool livre = true;
                 foreach (var mm in moveis)
                 {
@@ -417,17 +417,17 @@ public sealed class Porto
                     if (ddx * ddx + ddz * ddz < 1.21f) { livre = false; break; }
                 }
                 if (!livre) continue;
-                moveaX = cx; moveaZ = cz; break;
+                npcX = cx; npcZ = cz; break;
             }
             // Na cabana, o NPC fica do lado de fora, em frente à porta.
             float npcY = pred.Pos.Y + 0.5f;
             if (pred.Tipo == TipoCasa.Cabana)
             {
-                moveaX = ((com.V.NX - 2) / 2 + 1) * 0.5f;
-                moveaZ = (com.V.Z0 + 1) * 0.5f - 1.7f;
+                npcX = ((com.V.NX - 2) / 2 + 1) * 0.5f;
+                npcZ = (com.V.Z0 + 1) * 0.5f - 1.7f;
                 npcY = pred.Pos.Y + 0.05f;
             }
-            var (lsx, lsz) = RotQ(moveaX - hrSouth, moveaZ - hrEstados, pred.YawQ);
+            var (lsx, lsz) = RotQ(npcX - pivoX, npcZ - pivoZ, pred.YawQ);
             var (frx, frz) = RotQ(0f, -1f, pred.YawQ);
             w.pt.Npcs.Add(new NpcDoPorto(pred.Papel, Nomes.Sortear(ref w.r),
                 new Vector3(lsx + pred.Pos.X, npcY, lsz + pred.Pos.Z),
@@ -436,29 +436,29 @@ public sealed class Porto
             // Vitrine: as mercadorias vão nas laterais e no fundo da sala, longe dos móveis e do NPC.
             var vitrine = Loja.Vitrine(pred.Papel);
             if (vitrine.Length == 0) continue;
-            float lxLeste = (com.V.X0 + 2) * 0.5f, lxOESTE = (com.V.X0 + com.V.NX - 3) * 0.5f;
-            float lz = (com.V.Z0 + 3) * 0.5f, lzN = curvaDaPrateleira;
-            var slotsSUL = new List<Vector3>();
-            var slotsOESTE = new List<Vector3>();
+            float lxEsquerda = (com.V.X0 + 2) * 0.5f, lxDireita = (com.V.X0 + com.V.NX - 3) * 0.5f;
+            float lz = (com.V.Z0 + 3) * 0.5f, lzN = zDaPrateleira;
+            var slotsEsquerda = new List<Vector3>();
+            var slotsDireita = new List<Vector3>();
             for (float z = lzN; z >= lz; z -= 1.15f)
             {
-                slotsSUL.Add(new Vector3(lxLeste, 0f, z));
-                slotsOESTE.Add(new Vector3(lxOESTE, 0f, z));
+                slotsEsquerda.Add(new Vector3(lxEsquerda, 0f, z));
+                slotsDireita.Add(new Vector3(lxDireita, 0f, z));
             }
-            var slotsAltura = new List<Vector3>();
+            var slotsEmOrdem = new List<Vector3>();
             // Interleaving alternates the wares between the two side walls. The back row then
             // fills between them.
-            for (int i = 0; i < slotsSUL.Count || i < slotsOESTE.Count; i++)
+            for (int i = 0; i < slotsEsquerda.Count || i < slotsDireita.Count; i++)
             {
-                if (i < slotsSUL.Count) slotsAltura.Add(slotsSUL[i]);
-                if (i < slotsOESTE.Count) slotsAltura.Add(slotsOESTE[i]);
+                if (i < slotsEsquerda.Count) slotsEmOrdem.Add(slotsEsquerda[i]);
+                if (i < slotsDireita.Count) slotsEmOrdem.Add(slotsDireita[i]);
             }
-            for (float x = lxLeste + 1.15f; x <= lxOESTE - 1.15f; x += 1.15f)
-                slotsAltura.Add(new Vector3(x, 0f, lzN));
-            int si2 = 0;
-            foreach (var cand in slotsAltura)
+            for (float x = lxEsquerda + 1.15f; x <= lxDireita - 1.15f; x += 1.15f)
+                slotsEmOrdem.Add(new Vector3(x, 0f, lzN));
+            int proximaDaVitrine = 0;
+            foreach (var cand in slotsEmOrdem)
             {
-                if (si2 >= vitrine.Length) break;
+                if (proximaDaVitrine >= vitrine.Length) break;
                 bool livre = true;
                 foreach (var mm in moveis)
                 {
@@ -466,16 +466,16 @@ public sealed class Porto
                     if (ddx * ddx + ddz * ddz < 1.05f * 1.05f) { livre = false; break; }
                 }
                 if (!livre) continue;
-                float nx = cand.X - moveaX, nz = cand.Z - moveaZ;
+                float nx = cand.X - npcX, nz = cand.Z - npcZ;
                 // Keeps wares at least 1.3 from the NPC's spot.
                 if (nx * nx + nz * nz < 1.3f * 1.3f) continue;
-                var (cx2, cz2) = RotQ(cand.X - hrSouth, cand.Z - hrEstados, pred.YawQ);
-                var (bajaTipoVenda, idDoBaixa) = vitrine[si2];
-                w.pt.Mercadorias.Add(new MercadoriaPosto(bajaTipoVenda, idDoBaixa, Loja.Preco(bajaTipoVenda, idDoBaixa),
+                var (cx2, cz2) = RotQ(cand.X - pivoX, cand.Z - pivoZ, pred.YawQ);
+                var (tipoVendido, subVendido) = vitrine[proximaDaVitrine];
+                w.pt.Mercadorias.Add(new MercadoriaPosto(tipoVendido, subVendido, Loja.Preco(tipoVendido, subVendido),
                     new Vector3(cx2 + pred.Pos.X, pred.Pos.Y + 0.5f, cz2 + pred.Pos.Z), pred.Papel));
                 // The index advances only on a placement, so wares left over once the slots run
                 // out are not placed.
-                si2++;
+                proximaDaVitrine++;
             }
         }
 
