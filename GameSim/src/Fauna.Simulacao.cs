@@ -92,11 +92,11 @@ public static partial class Fauna
         // empty counter, and most herds reuse it.
         var golpe = ilha.Tem(Tempero.Ninho);
 
-        var tipoAninho = TipoBicho.Veado;
+        var tipoDoNinho = TipoBicho.Veado;
         if (golpe)
         {
             n = (int)(n * 1.5f);                                    // o ninho carrega mais bandos
-            tipoAninho = Sortear(ilha.Bioma, ilha.MaxHeight * 0.5f, new int[OrdemDoSorteio.Length],
+            tipoDoNinho = Sortear(ilha.Bioma, ilha.MaxHeight * 0.5f, new int[OrdemDoSorteio.Length],
                 Mundo.NivelEm(ilha.Center.X, ilha.Center.Z), ref r);
         }
         // A random starting bearing, so the even spread of herds does not always begin in the same
@@ -124,8 +124,8 @@ public static partial class Fauna
                 {
                     float ox = porto.Centro.X - x, oz = porto.Centro.Z - z;
                     // Herds stay outside the port's urban radius plus 16 m.
-                    float libero = porto.RaioUrbano + 16f;
-                    if (ox * ox + oz * oz < libero * libero) continue;
+                    float longeDaCidade = porto.RaioUrbano + 16f;
+                    if (ox * ox + oz * oz < longeDaCidade * longeDaCidade) continue;
                 }
 
                 // The first 20 tries demand 38 m between herd centres; the last six accept 19 m.
@@ -141,7 +141,7 @@ public static partial class Fauna
                 float solo = ilha.SoloAt(x, z);
                 // On a Ninho island 80% of tries take the nest species without a roll; the rest
                 // roll normally against the per-species counters.
-                if (golpe && r.Float() < 0.8f) tipo = tipoAninho;
+                if (golpe && r.Float() < 0.8f) tipo = tipoDoNinho;
                 else tipo = Sortear(ilha.Bioma, solo, tipoPedidoIdx,
                     Mundo.NivelEm(ilha.Center.X, ilha.Center.Z), ref r);
 

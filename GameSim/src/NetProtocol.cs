@@ -344,8 +344,8 @@ public static class NetProtocol
             s.PilotId = r.ReadInt32(); s.Anchor = r.ReadSingle(); s.AnchorRaising = r.ReadBoolean();
             s.Agua = r.ReadSingle(); s.Desgaste = r.ReadSingle(); s.Naufragio = r.ReadSingle();
             {
-                int balned = r.ReadByte();
-                for (int i = 0; i < balned; i++) { int bala = r.ReadUInt16(); if (i < s.Balas.Length) s.Balas[i] = bala; }
+                int nBalas = r.ReadByte();
+                for (int i = 0; i < nBalas; i++) { int bala = r.ReadUInt16(); if (i < s.Balas.Length) s.Balas[i] = bala; }
             }
             s.Pintura = r.ReadByte();
             {

@@ -361,10 +361,10 @@ public static class OceanCoast
         in OceanWeatherFrame frame)
     {
         float exposure = Exposure(world, position);
-        float marGen = Mundo.MarVivo(position.X, position.Y);
+        float marVivo = Mundo.MarVivo(position.X, position.Y);
         // Exposure and MarVivo both at full strength would leave the frame unchanged, so it is
         // returned as is.
-        if (exposure >= 0.9999f && marGen >= 0.9999f) return frame;
+        if (exposure >= 0.9999f && marVivo >= 0.9999f) return frame;
 
         OceanPreset calmPreset = OceanPreset.Calm;
         OceanTuning tuning = frame.EffectiveTuning;
@@ -375,13 +375,13 @@ public static class OceanCoast
         {
             PrimaryParameters = OceanSeaParameters
                 .Lerp(calmPrimary, frame.PrimaryParameters, exposure)
-                .WithWaveScale(marGen),
+                .WithWaveScale(marVivo),
             SecondaryParameters = OceanSeaParameters
                 .Lerp(calmPrimary, frame.SecondaryParameters, exposure)
-                .WithWaveScale(marGen),
+                .WithWaveScale(marVivo),
             RegionalPeakParameters = OceanSeaParameters
                 .Lerp(calmPrimary, frame.RegionalPeakParameters, exposure)
-                .WithWaveScale(marGen),
+                .WithWaveScale(marVivo),
         };
     }
 

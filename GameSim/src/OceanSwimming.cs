@@ -117,8 +117,8 @@ public static class OceanSwimming
         bool hasDirection = direction.LengthSquared() > 0.0001f;
         bool manualDive = input.IsHeld(Buttons.Mergulha);
         bool manualUp = input.IsHeld(Buttons.Jump);
-        bool keyboardFlett = input.RawFwd > 0.01f && input.AimY < DiveAimThreshold;
-        bool verticalControlled = manualDive || keyboardFlett;
+        bool aimedDive = input.RawFwd > 0.01f && input.AimY < DiveAimThreshold;
+        bool verticalControlled = manualDive || aimedDive;
 
         // Head height is feet plus the airway height (default 1.52).
         float head = player.Position.Y + Safe(SimConfig.SwimAirwayHeight, 1.52f, 0.8f, 2.2f);

@@ -144,9 +144,9 @@ public sealed class Porto
             }
             dif /= n;
             if (bxAvg < 1.2f || bxAvg > 7f) continue;
-            float pranLook = w.ilha.SoloAt(w.ilha.Center.X + cx * (raioBorda + 10f),
+            float soloAlemDaBorda = w.ilha.SoloAt(w.ilha.Center.X + cx * (raioBorda + 10f),
                                            w.ilha.Center.Z + cz * (raioBorda + 10f));
-            if (pranLook > -1.2f) continue;                 // precisa de mar fundo logo depois da margem
+            if (soloAlemDaBorda > -1.2f) continue;                 // precisa de mar fundo logo depois da margem
             // Flatter ground and a mean nearer 2.5 score higher. Because of the <= test below, an
             // equal score keeps the earlier ray.
             float pontuacao = -dif - MathF.Abs(bxAvg - 2.5f);
@@ -225,9 +225,9 @@ public sealed class Porto
         int shedYawQ = QuartoPara(-dirx, -dirz);
 
         // O cais nasce no relevo, entre 1 e 2,5 de altura.
-        float marHOca = w.ilha.HeightAt(doca.X, doca.Z);
-        if (marHOca <= float.MinValue) marHOca = 1f;
-        float nivelCaisBloco = Math.Clamp(marHOca, 1f, 2.5f);
+        float alturaNaDoca = w.ilha.HeightAt(doca.X, doca.Z);
+        if (alturaNaDoca <= float.MinValue) alturaNaDoca = 1f;
+        float nivelCaisBloco = Math.Clamp(alturaNaDoca, 1f, 2.5f);
         var (docx, docz) = w.ilha.ToCell(doca.X, doca.Z);
         // The quay level in cells, one below the rounded height and never below 1. For example,
         // 1.8 gives 3.
