@@ -428,10 +428,7 @@ public sealed class Planta
         Rng r = new Rng(seed * 31 + 2203);
         const int lado = 4, alt = 4;
         Voxels v = Caixa(lado, alt);
-        var p = new Planta(TipoPlanta.Ostra, seed, v)
-        {
-            Altura = 3 * Planta.B,
-        };
+        var p = new Planta(TipoPlanta.Ostra, seed, v);
 
         int cx = r.Int(2, 5);
         int cz = r.Int(2, 4);
@@ -473,7 +470,7 @@ public sealed class Planta
                 if ((float)(x * x) / (cx * cx) <= 1.05f)
                     v.Set(x, y, -cz, (byte)BlocoVeg.Concha);
         }
-        p.Altura = (2 + paredes) * Planta.B;
+        p.Altura = (2 + paredes) * B;
 
         return p;
     }
